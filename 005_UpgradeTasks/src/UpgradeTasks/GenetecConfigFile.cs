@@ -78,7 +78,7 @@ namespace UpgradeTasks
         private static string GetConfigFile(string path)
         {
             var registryService = new RegistryService(path);
-            var genesisInstallDir = registryService.ReadString("InstallDir");
+            var genesisInstallDir = registryService.ReadString("InstallDir", string.Empty);
             if (genesisInstallDir != string.Empty)
             {
                 // The file name is appended directly, so InstallDir must end with a backslash.
