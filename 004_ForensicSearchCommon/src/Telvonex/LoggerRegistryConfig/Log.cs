@@ -90,11 +90,7 @@ namespace Telvonex.LoggerRegistryConfig
                     File.AppendAllText(path, line + Environment.NewLine);
                 }
             }
-            catch (IOException ex)
-            {
-                Trace.WriteLine("Log file not written: " + ex.Message);
-            }
-            catch (UnauthorizedAccessException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 Trace.WriteLine("Log file not written: " + ex.Message);
             }
