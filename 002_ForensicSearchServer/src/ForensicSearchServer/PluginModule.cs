@@ -31,7 +31,7 @@ namespace ForensicSearchServer
     /// Plugin module class.
     /// </summary>
     [PluginProperty(typeof(ForensicSearchPluginDescriptor))]
-    public class PluginModule : Plugin, IPluginDatabaseSupport
+    public partial class PluginModule : Plugin, IPluginDatabaseSupport
     {
         /// <summary>
         /// 24 × 60 × 60 × 1000 = 86,400,000 ms, which is the interval of the alive timer below.
@@ -138,6 +138,7 @@ namespace ForensicSearchServer
                 // The query manager is created before the configuration exists; it receives the
                 // current configuration on each query instead of holding it.
                 this.mqueryManager = new QueryManager(Engine, PluginGuid, this.pluginDbManager);
+                mbroadcastManager = new BroadcastManager(Engine, PluginGuid);
                 // The configuration is loaded before the handlers are attached, so an invalidation
                 // that arrives at once already finds settings in place.
                 this.LoadPluginConfiguration();
@@ -265,6 +266,7 @@ namespace ForensicSearchServer
             {
                 // The role shows as running before the managers exist; they are created after the
                 // delay below.
+                await mbroadcastManager.InitializeAsync();
                 this.ModifyPluginState(new PluginStateEntry("RoleLoaded", "Plugin is up and running"));
 
                 await Task.Delay(TimeSpan.FromSeconds(10));

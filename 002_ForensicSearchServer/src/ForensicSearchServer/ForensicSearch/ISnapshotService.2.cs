@@ -2,12 +2,11 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using ForensicSearchCommon.Models;
-using ForensicSearchCommunication.Models.ServerClient;
 using Genetec.Sdk;
 
 namespace ForensicSearchServer.ForensicSearch
 {
-    internal interface ISnapshotService
+    internal partial interface ISnapshotService
     {
         /// <summary>
         /// Returns null on failure. The caller's token can cancel only the processing after the

@@ -9,7 +9,7 @@ namespace ForensicSearchServer.ForensicSearch
     /// <summary>
     /// Retrieves video snapshots for found objects
     /// </summary>
-    internal interface ISnapshotService
+    internal partial interface ISnapshotService
     {
         /// <summary>
         /// Retrieves snapshots for the specified video objects

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.SearchAgents.ForensicSearch;
 using ForensicSearchCommon.Models;
-using ForensicSearchCommunication.Models.ServerClient;
 using ForensicSearchServer.Persistence.Helpers;
 using ForensicSearchServer.Reports;
 using Genetec.Sdk;
@@ -20,10 +19,8 @@ using Genetec.Sdk.Queries.Video;
 
 namespace ForensicSearchServer.ForensicSearch
 {
-    internal class SnapshotService : ISnapshotService
+    internal partial class SnapshotService
     {
-        public SnapshotService() { }
-
         /// <summary>
         /// Queries one thumbnail per object in a single batch and crops each to a JPEG around the
         /// object's highlight box. Returns null when the query fails or throws, and an empty list
@@ -122,22 +119,6 @@ namespace ForensicSearchServer.ForensicSearch
         }
 
         /// <summary>
-        /// Puts the four little-endian bytes of the int at the start of an otherwise zero Guid,
-        /// e.g. 5 gives 00000005-0000-0000-0000-000000000000.
-        /// </summary>
-        private Guid Int2Guid(int value)
-        {
-            var guid = new byte[16];
-            BitConverter.GetBytes(value).CopyTo(guid, 0);
-            return new Guid(guid);
-        }
-
-        private int Guid2Int(Guid value)
-        {
-            return BitConverter.ToInt32(value.ToByteArray(), 0);
-        }
-
-        /// <summary>
         /// Returns a JPEG of the area around the object's bounding box, or null when the input is
         /// empty or cannot be decoded.
         /// </summary>
@@ -172,80 +153,6 @@ namespace ForensicSearchServer.ForensicSearch
             {
                 Log.Debug("exception " + ex?.ToString());
                 return null;
-            }
-        }
-
-        /// <summary>
-        /// Builds a crop 20% larger than the box's larger pixel side, with the frame's aspect
-        /// ratio. Example: in a 1920x1080 frame, a box 0.1 wide and 0.3 tall is 192 by 324 px, so
-        /// the crop is 388.8 px tall and 691.2 px wide.
-        /// </summary>
-        private Rectangle CreateCropRectangle(int height, int width, double centerX, double centerY,
-            double highlightBoundingRectWidth, double highlightBoundingRectHeight)
-        {
-            // Despite its name, this is the box height in pixels.
-            var boundingRectArea = height * highlightBoundingRectHeight;
-            var boundingRectWidth = width * highlightBoundingRectWidth;
-
-            double cropHeight;
-            double cropWidth;
-
-            var ratio = width / (double)height;
-
-            if (boundingRectWidth > boundingRectArea)
-            {
-                cropWidth = highlightBoundingRectWidth * width * 1.2;
-                cropHeight = cropWidth / ratio;
-            }
-            else
-            {
-                cropHeight = highlightBoundingRectHeight * height * 1.2;
-                cropWidth = cropHeight * ratio;
-            }
-
-            int top = (int)(centerY * height - cropHeight / 2);
-            int bottom = (int)(centerY * height + cropHeight / 2);
-            int left = (int)(centerX * width - cropWidth / 2);
-            int right = (int)(centerX * width + cropWidth / 2);
-
-            // A crop that runs past an edge is shifted back inside the frame at the same size. If
-            // the crop is larger than the frame, the later checks pin it to the origin and it can
-            // still extend past the far edge.
-            if (right > width)
-            {
-                right = width;
-                left = (int)(width - cropWidth);
-            }
-
-            if (left < 0)
-            {
-                right = (int)cropWidth;
-                left = 0;
-            }
-
-            if (bottom > height)
-            {
-                bottom = height;
-                top = (int)(height - cropHeight);
-            }
-
-            if (top < 0)
-            {
-                bottom = (int)cropHeight;
-                top = 0;
-            }
-
-            return new Rectangle(left, top, right - left, bottom - top);
-        }
-
-        private byte[] BitmapToJpeg(Bitmap bitmap)
-        {
-            // Round-trips through an in-memory image before encoding to JPEG.
-            using (var img = Image.FromStream(new MemoryStream(bitmap.ToByteArray())))
-            {
-                var memoryStream = new MemoryStream();
-                img.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                return memoryStream.ToArray();
             }
         }
     }

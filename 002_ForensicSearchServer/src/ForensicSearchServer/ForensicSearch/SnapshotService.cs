@@ -28,7 +28,7 @@ namespace ForensicSearchServer.ForensicSearch
     /// <summary>
     /// Service for retrieving and processing video snapshots from Genetec SDK
     /// </summary>
-    internal class SnapshotService : ISnapshotService
+    internal partial class SnapshotService : ISnapshotService
     {
         /// <summary>
         /// Width requested for each thumbnail in AddTimestampRange; the crop below works on

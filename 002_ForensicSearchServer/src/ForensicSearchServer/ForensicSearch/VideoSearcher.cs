@@ -161,13 +161,10 @@ namespace ForensicSearchServer.ForensicSearch
             videoObject.InnerHabitatWidth = (float)videoData.ObjectTrackingInfo.Habitat.Width;
             videoObject.InnerHabitatHeight = (float)videoData.ObjectTrackingInfo.Habitat.Height;
             var rectangle = videoData.ObjectTrackingInfo.BoundingBoxSequence.GetFirstOrDefaultFromTime(videoData.HighlightTimeUtc, new TimeSpan(0));
-            videoObject.HighlightBoundingRect = new System.Drawing.RectangleF()
-            {
-                X = (float)rectangle.Left,
-                Y = (float)rectangle.Top,
-                Width = (float)rectangle.Width,
-                Height = (float)rectangle.Height,
-            };
+            videoObject.HighlightBoundingRectLeft = (float)rectangle.Left;
+            videoObject.HighlightBoundingRectTop = (float)rectangle.Top;
+            videoObject.HighlightBoundingRectWidth = (float)rectangle.Width;
+            videoObject.HighlightBoundingRectHeight = (float)rectangle.Height;
 
             // Packs the motion mask bits into bytes for storage.
             videoObject.MotionMask32 = this.BitArrayToByte(videoData.ObjectTrackingInfo.MotionMask.GetMask());

@@ -6,7 +6,7 @@ namespace ForensicSearchServer.Reports
     using ForensicSearchCommon.Incident;
     using ForensicSearchCommon.Models;
     using ForensicSearchServer.ForensicSearch;
-    using ForensicSearchServer.Modules.QueryManager;
+    using static ForensicSearchServer.Modules.QueryManager;
     using ForensicSearchServer.Persistence.Contracts;
     using ForensicSearchServer.Persistence.Helpers;
     using ForensicSearchServer.Reports.SelectionMask;
@@ -30,7 +30,7 @@ namespace ForensicSearchServer.Reports
     /// Runs one forensic search per call; starting a new search cancels the snapshot fetches of the
     /// previous one through the shared token source.
     /// </summary>
-    public class ForensicSearchReportProcessor
+    public class ForensicSearchReportProcessor : IDisposable
     {
         private readonly IDbManager dbManager;
         private readonly IEngine engine;
@@ -115,7 +115,7 @@ namespace ForensicSearchServer.Reports
             // so the client keeps waiting.
             Timer timer = new Timer(KeepAlive, sendQueryResultBatch, 60000, 60000);
 
-            // The query blocks this thread; CancelSearsh cancels its connection from outside.
+            // The query blocks this thread; CancelSearch cancels its connection from outside.
             List<VideoObject> result = dbManager.GetVideoObjects(cameras, startTime, endTime, objectTypeFilter, forensicReportFilter.VehicleColor, forensicReportFilter.UpperBodyColor, forensicReportFilter.LowerBodyColor, query.MaximumResultCount).ToList();
             // Disposed right after the query so no keep-alive batch is interleaved with result
             // batches.
@@ -267,11 +267,16 @@ namespace ForensicSearchServer.Reports
         /// <summary>
         /// Cancels pending snapshot fetches and the running database query of the current search.
         /// </summary>
-        public void CancelSearsh()
+        public void CancelSearch()
         {
             cts.Cancel();
-            Log.Debug("CancelSearsh CancelGetVideoObjectConnection");
+            Log.Debug("CancelSearch CancelGetVideoObjectConnection");
             dbManager.CancelGetVideoObjectConnection();
+        }
+
+        public void Dispose()
+        {
+            cts.Dispose();
         }
 
         private DataRow CreateRow(DataTable dataTable, VideoObject videoObject)

@@ -3,7 +3,7 @@ using ForensicSearchCommon.Filters;
 using ForensicSearchCommon.Models;
 using ForensicSearchCommunication;
 using ForensicSearchServer.ForensicSearch;
-using ForensicSearchServer.Modules.QueryManager;
+using static ForensicSearchServer.Modules.QueryManager;
 using ForensicSearchServer.Persistence.Contracts;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities.Utilities;

@@ -2,7 +2,7 @@ using Telvonex.LoggerRegistryConfig;
 using ForensicSearchCommon.Models;
 using ForensicSearchCommunication;
 using ForensicSearchServer.ForensicSearch;
-using ForensicSearchServer.Modules.QueryManager;
+using static ForensicSearchServer.Modules.QueryManager;
 using Genetec.Sdk;
 using Genetec.Sdk.Queries;
 using System;
