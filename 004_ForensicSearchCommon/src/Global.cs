@@ -29,6 +29,14 @@ namespace ForensicSearchCommon
             }
         }
 
+        public static Guid LicensePlateSearchReportGuid
+        {
+            get
+            {
+                return new Guid("{5C1E9A62-3F0B-4D7E-9B8A-2E41C7D0F3A9}");
+            }
+        }
+
         public static string PluginCommEvent
         {
             get

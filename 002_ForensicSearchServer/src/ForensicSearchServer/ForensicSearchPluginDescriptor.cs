@@ -44,7 +44,7 @@ namespace ForensicSearchServer
         {
             get
             {
-                return FSGlobals.ForensicSearchPluginGuid;
+                return Globals.ForensicSearchPluginGuid;
             }
         }
 

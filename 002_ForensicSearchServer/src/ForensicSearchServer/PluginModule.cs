@@ -74,8 +74,8 @@ namespace ForensicSearchServer
                 // report GUIDs.
                 return new System.Collections.Generic.List<Guid>
                 {
-                    FSGlobals.ForensicSearchReportGuid,
-                    FSGlobals.LicensePlateSearchReportGuid
+                    Globals.ForensicSearchReportGuid,
+                    Globals.LicensePlateSearchReportGuid
                 };
             }
         }

@@ -80,7 +80,7 @@ namespace ForensicSearchServer.Modules
                         // The custom report id picks the processor, and an id that matches neither
                         // only logs a debug line. The tracked camera count is the count of all
                         // query entities, taken before filtering.
-                        if (customQuery?.CustomReportId == FSGlobals.ForensicSearchReportGuid)
+                        if (customQuery?.CustomReportId == Globals.ForensicSearchReportGuid)
                         {
                             TrackerFactory.Instance.TrackEvent("Report Search", "NumberOfCameras", customQuery.QueryEntities.Count);
                             // The lambdas capture args, so the cancellation check and every
@@ -88,7 +88,7 @@ namespace ForensicSearchServer.Modules
                             // source.
                             await forensicSearchReportProcessor.ProcessForensicSearchReportCustomQueryAsync(selectedCameras, customQuery, () => canceledQueryCache.Contains(GetMemoryCacheKeyFor(args.MessageId, args.Query.QueryId)), (resultDataSet, succeeded, queryResultError, queryType) => engine.ReportManager.SendQueryResult(args.MessageId, new ReportQueryResults { QuerySource = args.QuerySource, Results = resultDataSet, ReportQueryType = queryType, Succeeded = succeeded, ResultSource = mpluginGuid, Error = queryResultError }));
                         }
-                        else if (customQuery?.CustomReportId == FSGlobals.LicensePlateSearchReportGuid)
+                        else if (customQuery?.CustomReportId == Globals.LicensePlateSearchReportGuid)
                         {
                             TrackerFactory.Instance.TrackEvent("License Plate Report Search", "NumberOfCameras", customQuery.QueryEntities.Count);
                             await licensePlateSearchReportProcessor.ProcessLicencePlateSearchReportCustomQueryAsync(selectedCameras, customQuery, () => canceledQueryCache.Contains(GetMemoryCacheKeyFor(args.MessageId, args.Query.QueryId)), (resultDataSet, succeeded, queryResultError, queryType) => engine.ReportManager.SendQueryResult(args.MessageId, new ReportQueryResults { QuerySource = args.QuerySource, Results = resultDataSet, ReportQueryType = queryType, Succeeded = succeeded, ResultSource = mpluginGuid, Error = queryResultError }));

@@ -10,7 +10,6 @@ namespace ForensicSearchServer.Reports
     using ForensicSearchServer.Persistence.Contracts;
     using ForensicSearchServer.Persistence.Helpers;
     using ForensicSearchServer.Reports.SelectionMask;
-    using ForensicSearchServer.Utilities;
     using Genetec.Sdk;
     using Genetec.Sdk.Entities.Utilities;
     using Genetec.Sdk.Media;

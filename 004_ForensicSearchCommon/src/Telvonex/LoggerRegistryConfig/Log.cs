@@ -55,26 +55,27 @@ namespace Telvonex.LoggerRegistryConfig
             writer = logWriter;
         }
 
-        public static void Debug(string message)
+        public static void Debug(string message, params object[] args)
         {
             if (Settings == null || Settings.DebugEnabled)
             {
-                Write("DEBUG", message);
+                Write("DEBUG", message, args);
             }
         }
 
-        public static void Warn(string message)
+        public static void Warn(string message, params object[] args)
         {
-            Write("WARN", message);
+            Write("WARN", message, args);
         }
 
-        public static void Error(string message)
+        public static void Error(string message, params object[] args)
         {
-            Write("ERROR", message);
+            Write("ERROR", message, args);
         }
 
-        private static void Write(string level, string message)
+        private static void Write(string level, string message, object[] args)
         {
+            message = args.Length > 0 ? string.Format(message, args) : message;
             var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {source} {message}";
             Trace.WriteLine(line);
             writer?.Write(level, message);

@@ -308,7 +308,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                 objectClassType = GetObjectClassTypeFromVehicleTypeCollection(vehicleTypeCollection);
             }
 
-            if (objectTypeCollection.Any(t => t != ObjectType.Unknown))
+            if (objectTypeCollection.Any(t => t != ObjectType.None))
             {
                 objectAttributes |= ObjectAttribute.ObjectType;
 
@@ -317,7 +317,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                     objectClassType = GetObjectClassTypeFromObjectTypeCollection(objectTypeCollection);
                 }
             }
-            else if (classTypeCollection.Any(t => t != ClassType.Unknown))
+            else if (classTypeCollection.Any(t => t != ClassType.None))
             {
                 objectAttributes |= ObjectAttribute.ObjectType;
 
