@@ -140,13 +140,7 @@ namespace ForensicSearchServer.ForensicSearch
                     var cropArea = CreateCropRectangle(sourceBitmap.Height, sourceBitmap.Width, centerX, centerY,
                         videoObject.HighlightBoundingRectWidth, videoObject.HighlightBoundingRectHeight);
 
-                    var nBitmap = new Bitmap(cropArea.Width, cropArea.Height);
-                    Graphics g = Graphics.FromImage(nBitmap);
-                    g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    g.PixelOffsetMode = PixelOffsetMode.HighQuality;
-                    g.CompositingQuality = CompositingQuality.HighQuality;
-                    g.DrawImage(sourceBitmap, 0, 0, cropArea, GraphicsUnit.Pixel);
-                    return BitmapToJpeg(nBitmap);
+                    return CreateCroppedImage(sourceBitmap, cropArea);
                 }
             }
             catch (Exception ex)

@@ -30,8 +30,8 @@ namespace Telvonex.OptimizerCommon.Util
         /// </summary>
         public T GetFirstOrDefaultFromTime(DateTime time, TimeSpan tolerance)
         {
-            var found = items.FirstOrDefault(i => i.Key >= time - tolerance);
-            return found.Equals(default(KeyValuePair<DateTime, T>)) ? items.Values.LastOrDefault() : found.Value;
+            return items.Where(i => i.Key >= time - tolerance).Select(i => i.Value)
+                .DefaultIfEmpty(items.Values.LastOrDefault()).First();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ForensicSearchServer.Persistence.Contracts;
@@ -20,12 +21,13 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
         public async Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct = default)
         {
             var searchedRanges = new SearchedRangeCollection();
+            var lastReadTimes = searchParameters.DeviceParameters.ToDictionary(d => d.DeviceId, d => dbManager.InitCameraData(d.Device.Guid));
             while (!ct.IsCancellationRequested)
             {
                 foreach (var deviceParameters in searchParameters.DeviceParameters)
                 {
                     Guid cameraGuid = deviceParameters.Device.Guid;
-                    DateTime lastRead = dbManager.InitCameraData(cameraGuid);
+                    DateTime lastRead = lastReadTimes[deviceParameters.DeviceId];
                     if (!(m_sdkEngine.GetEntity(cameraGuid) is Camera camera))
                     {
                         continue;
@@ -42,7 +44,7 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
                             searchedRanges[deviceParameters.DeviceId] = ranges = new TimeRangeCollection();
                         }
                         ranges.Add(new TimeRange(lastRead, record.Timestamp));
-                        lastRead = record.Timestamp;
+                        lastRead = lastReadTimes[deviceParameters.DeviceId] = record.Timestamp;
                         dbManager.UpdateLatestTimestamp(lastRead, cameraGuid);
                     }
                 }
