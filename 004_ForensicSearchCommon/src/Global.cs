@@ -75,12 +75,11 @@ namespace ForensicSearchCommon
         public int CommunicationEvent { get; set; }
 
         /// <summary>
-        /// CameraList is left null here, so callers must check for null or assign a list before
-        /// adding.
+        /// Starts with an empty camera list, which the managers and the query handling read.
         /// </summary>
         public static PluginConfig GetDefaultConfig()
         {
-            return new PluginConfig();
+            return new PluginConfig { CameraList = new List<Guid>() };
         }
 
     }

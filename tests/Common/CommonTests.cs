@@ -89,10 +89,10 @@ namespace Tests.Common
         }
 
         [Fact]
-        public void DefaultConfigHasNoCameraListAndNoEvent()
+        public void DefaultConfigHasEmptyCameraListAndNoEvent()
         {
             var config = PluginConfig.GetDefaultConfig();
-            Assert.Null(config.CameraList);
+            Assert.Empty(config.CameraList);
             Assert.Equal(0, config.CommunicationEvent);
         }
 

@@ -13,7 +13,6 @@ using ForensicSearchServer.Logging;
 using ForensicSearchServer.Modules;
 using ForensicSearchServer.Persistence.Modules;
 using Genetec.Sdk;
-using Genetec.Sdk.Diagnostics.Logging;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.EventsArgs;
 using Genetec.Sdk.Plugin;
@@ -27,7 +26,6 @@ using System.Management;
 using ForensicSearchServer.ForensicSearch;
 using ForensicSearchServer.Persistence.Contracts;
 using System.Threading;
-using Genetec.Sdk.WeakEventManagers;
 using Genetec.Sdk.Entities.Utilities;
 
 namespace ForensicSearchServer

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace ForensicSearchCommon.Models
 {
@@ -21,6 +22,7 @@ namespace ForensicSearchCommon.Models
         public float HighlightBoundingRectTop { get; set; }
         public float HighlightBoundingRectWidth { get; set; }
         public float HighlightBoundingRectHeight { get; set; }
+        public RectangleF HighlightBoundingRect { get; set; }
         public float TravelDistance { get; set; }
         public DateTime BornTime { get; set; }
         public DateTime DeathTime { get; set; }

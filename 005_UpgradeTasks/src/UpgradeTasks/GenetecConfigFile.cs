@@ -3,7 +3,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Telvonex.LoggerRegistryConfig;
 using Microsoft.Win32;
-using UpgradeTasks.Util;
+using Telvonex.OptimizerCommon.Util;
 
 namespace UpgradeTasks
 {

@@ -10,7 +10,6 @@
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
 using ForensicSearchCommon;
-using ForensicSearchCommon.Exceptions;
 using ForensicSearchServer.Persistence.Contracts;
 using ForensicSearchServer.Persistence.Models;
 using ForensicSearchServer.Reports;

@@ -3,8 +3,8 @@ namespace ForensicSearchServer.Reports
     using Telvonex.ApplicationTracking;
     using Telvonex.LoggerRegistryConfig;
     using Telvonex.OptimizerCommon.Metadata.VideoObjectSearch;
-    using ForensicSearchCommon.Incident;
     using ForensicSearchCommon.Models;
+    using VideoObject = ForensicSearchCommon.Models.VideoObject;
     using ForensicSearchServer.ForensicSearch;
     using static ForensicSearchServer.Modules.QueryManager;
     using ForensicSearchServer.Persistence.Contracts;
@@ -13,7 +13,6 @@ namespace ForensicSearchServer.Reports
     using Genetec.Sdk;
     using Genetec.Sdk.Entities.Utilities;
     using Genetec.Sdk.Media;
-    using Genetec.Sdk.Media.VideoSequences;
     using Genetec.Sdk.Plugin;
     using Genetec.Sdk.Queries;
     using ForensicSearchCommon.Filters;
@@ -284,7 +283,7 @@ namespace ForensicSearchServer.Reports
             row["Type"] = Enum.GetName(typeof(ObjectClassType), videoObject.MainObjectType);
 
             // Vehicles show "Unknown" for an unknown primary colour, other objects show nothing.
-            if (videoObject.PrimaryColor == (int)KnownColor.None)
+            if (videoObject.PrimaryColor == (int)KnownColor.Unknown)
             {
                 if (videoObject.MainObjectType == (int)ObjectClassType.Vehicle)
                 {
@@ -299,13 +298,13 @@ namespace ForensicSearchServer.Reports
             {
                 row["Color"] = Enum.GetName(typeof(KnownColor), videoObject.PrimaryColor);
             }
-            if (videoObject.SecondaryColor == (int)KnownColor.None)
+            if (videoObject.SecondaryColor == (int)KnownColor.Unknown)
             {
                 if (videoObject.MainObjectType == (int)ObjectClassType.Vehicle)
                 {
                     // A vehicle with both colours unknown ends up with an empty colour,
                     // overwriting the "Unknown" set above.
-                    if (videoObject.PrimaryColor == (int)KnownColor.None)
+                    if (videoObject.PrimaryColor == (int)KnownColor.Unknown)
                     {
                         row["Color"] = string.Empty;
                     }

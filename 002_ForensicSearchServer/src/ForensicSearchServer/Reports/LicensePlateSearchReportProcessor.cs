@@ -1,7 +1,6 @@
 using Telvonex.LoggerRegistryConfig;
 using ForensicSearchCommon.Filters;
 using ForensicSearchCommon.Models;
-using ForensicSearchCommunication;
 using ForensicSearchServer.ForensicSearch;
 using static ForensicSearchServer.Modules.QueryManager;
 using ForensicSearchServer.Persistence.Contracts;

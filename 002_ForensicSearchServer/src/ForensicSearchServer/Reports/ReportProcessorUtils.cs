@@ -1,6 +1,5 @@
 using Telvonex.LoggerRegistryConfig;
 using ForensicSearchCommon.Models;
-using ForensicSearchCommunication;
 using ForensicSearchServer.ForensicSearch;
 using static ForensicSearchServer.Modules.QueryManager;
 using Genetec.Sdk;

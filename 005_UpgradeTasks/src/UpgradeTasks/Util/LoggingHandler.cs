@@ -5,6 +5,7 @@ using System.Management;
 using System.Reflection;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
+using Telvonex.OptimizerCommon;
 
 namespace UpgradeTasks.Util
 {

@@ -24,7 +24,6 @@ using Dapper;
 using ForensicSearchServer.Persistence.Scripts;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
-using Microsoft.Extensions.Logging.Abstractions;
 
 namespace ForensicSearchServer.Persistence.Modules
 {
@@ -220,7 +219,7 @@ namespace ForensicSearchServer.Persistence.Modules
                 // CreatedOn.
                 cfg.CreateMap<VideoObjectModel, VideoObject>()
                 .ForMember(dest => dest.HighlightBoundingRect, opt => opt.MapFrom(src => new System.Drawing.RectangleF(src.HighlightBoundingRectLeft, src.HighlightBoundingRectTop, src.HighlightBoundingRectWidth, src.HighlightBoundingRectHeight)));
-            }, NullLoggerFactory.Instance).CreateMapper();
+            }).CreateMapper();
 
             var results = local_mapper.Map<IList<VideoObjectModel>, IList<VideoObject>>(model);
             return results;
@@ -448,7 +447,7 @@ namespace ForensicSearchServer.Persistence.Modules
                 cfg.CreateMap<LicensePlateObjectModel, LicensePlateObject>()
                     .ForMember(dest => dest.TimeStamp, opt => opt.MapFrom(src => src.CreatedOn));
                 cfg.CreateMap<LicensePlateObject, LicensePlateObjectModel>();
-            }, NullLoggerFactory.Instance);
+            });
             // The mapper is built once and reused by all methods except GetVideoObjects.
             mapper = new AutoMapper.Mapper(config);
         }

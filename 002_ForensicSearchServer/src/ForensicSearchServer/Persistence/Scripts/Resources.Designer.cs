@@ -48,15 +48,8 @@ namespace ForensicSearchServer.Persistence.Scripts {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to use master;
-        ///
-        ///CREATE DATABASE Forensic_Search
-        ///ON (NAME = [Forensic_Search_Data] ,
-        ///    FILENAME = &apos;{0}\Forensic_Search.mdf&apos;,
-        ///    SIZE = 10MB, FILEGROWTH=1 GB)
-        ///LOG ON (NAME = [Forensic_Search_Log] ,
-        ///    FILENAME = &apos;{0}\Forensic_Search.ldf&apos;,
-        ///    SIZE = 5MB, FILEGROWTH= 1 GB) ///.
+        ///   Looks up a localized string similar to USE [DATABASE_NAME]; CREATE TABLE [dbo].[VideoObjectModel](...);
+        ///   CREATE TABLE [dbo].[CameraDataObjectModel](...); CREATE TABLE [dbo].[LicensePlateObjectModel](...);.
         /// </summary>
         public static string CreateDatabase {
             get {

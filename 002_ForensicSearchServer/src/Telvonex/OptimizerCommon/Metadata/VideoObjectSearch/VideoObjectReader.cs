@@ -11,7 +11,6 @@ using Telvonex.OptimizerCommon.Metadata.Source;
 using Telvonex.OptimizerCommon.Util;
 using Dapper;
 using Genetec.Sdk;
-using ForensicSearchCommon.Extensions;
 using ForensicSearchServer.Persistence.Contracts;
 using Telvonex.LoggerRegistryConfig;
 

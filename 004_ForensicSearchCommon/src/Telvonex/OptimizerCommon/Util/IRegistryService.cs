@@ -7,7 +7,7 @@ namespace Telvonex.OptimizerCommon.Util
     /// <summary>
     /// Reads and writes values from/to registry.
     /// </summary>
-    internal interface IRegistryService
+    public interface IRegistryService
     {
         string ReadString(string name, string defaultValue, bool isUserSpecific = false);
 

@@ -1,9 +1,11 @@
-namespace UpgradeTasks.Util
+using Telvonex.OptimizerCommon.Util;
+
+namespace Telvonex.OptimizerCommon
 {
     /// <summary>
     /// Application settings stored in the registry.
     /// </summary>
-    internal class Settings
+    public class Settings
     {
         /// <summary>
         /// Machine-wide location, since the reads below do not pass isUserSpecific.

@@ -2,13 +2,13 @@ using System;
 using Telvonex.LoggerRegistryConfig;
 using Microsoft.Win32;
 
-namespace UpgradeTasks.Util
+namespace Telvonex.OptimizerCommon.Util
 {
     /// <summary>
     /// Wraps one registry key path, opened under either the current user or the local machine hive.
     /// Every failure is logged at debug level and never reaches the caller.
     /// </summary>
-    internal class RegistryService : IRegistryService
+    public class RegistryService : IRegistryService
     {
         /// <summary>
         /// Subkey path relative to the hive root, shared by every read, write and delete.
