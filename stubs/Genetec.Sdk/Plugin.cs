@@ -174,6 +174,35 @@ namespace Genetec.Sdk.Plugin
         public virtual void DatabaseCleanup(string name, int retentionPeriod)
         {
         }
+
+        /// <summary>
+        /// Host side: creates the database from the creation script when the server does not hold
+        /// it, applies every upgrade item in version order, then hands the database to the plug-in.
+        /// </summary>
+        public void Deploy(string connectionString)
+        {
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
+            string database = builder.InitialCatalog;
+            builder.InitialCatalog = "master";
+            using (var connection = new System.Data.SqlClient.SqlConnection(builder.ConnectionString))
+            {
+                connection.Open();
+                var exists = new System.Data.SqlClient.SqlCommand("SELECT DB_ID(@name)", connection);
+                exists.Parameters.AddWithValue("@name", database);
+                if (exists.ExecuteScalar() is DBNull)
+                {
+                    new System.Data.SqlClient.SqlCommand(GetSpecificCreationScript(database), connection).ExecuteNonQuery();
+                }
+
+                connection.ChangeDatabase(database);
+                foreach (var item in System.Linq.Enumerable.OrderBy(GetDatabaseUpgradeItems(), i => i.SourceVersion))
+                {
+                    new System.Data.SqlClient.SqlCommand(item.UpgradeScript, connection).ExecuteNonQuery();
+                }
+            }
+
+            SetDatabaseInformation(new DatabaseConfiguration(connectionString));
+        }
     }
 }
 
