@@ -49,6 +49,7 @@ namespace Genetec.Sdk.Queries
                 {
                     query.Results.Add(results);
                 }
+                (query.Query as CustomQuery)?.OnResultReceived(results);
             }
         }
 
@@ -182,6 +183,11 @@ namespace Genetec.Sdk.Queries
         public TimeRange TimeRange { get; set; }
 
         public int MaximumResultCount { get; set; } = 1000;
+
+        /// <summary>Host side: a result batch of this query came back from the role.</summary>
+        public event EventHandler<ReportQueryResults> ResultReceived;
+
+        internal void OnResultReceived(ReportQueryResults results) => ResultReceived?.Invoke(this, results);
 
         protected override Task<QueryCompletedEventArgs> RunAsync() => reportManager.RunCustomQuery(this);
     }

@@ -267,6 +267,8 @@ namespace ForensicSearchServer
                 // The role shows as running before the managers exist; they are created after the
                 // delay below.
                 await mbroadcastManager.InitializeAsync();
+                // InitializeAsync saved the custom event number in the role; read it back.
+                this.LoadPluginConfiguration();
                 this.ModifyPluginState(new PluginStateEntry("RoleLoaded", "Plugin is up and running"));
 
                 await Task.Delay(TimeSpan.FromSeconds(10));
