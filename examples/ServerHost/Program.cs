@@ -97,7 +97,7 @@ static class ServerHost
 
         Console.WriteLine("7. Camera 2 dropped from the role by another application, then camera 1 removed from the system:");
         RaisePlate(engine, CameraGuids[1], "CAM2A");
-        var changed = SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration);
+        var changed = Saved(role);
         changed.CameraList.Remove(CameraGuids[1]);
         engine.UpdateFromDirectory(RoleGuid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
         Thread.Sleep(500);
@@ -110,11 +110,11 @@ static class ServerHost
         }
         engine.RemoveEntities(CameraGuids[0]);
         Thread.Sleep(500);
-        Console.WriteLine($"Saved role configuration cameras: [{string.Join(", ", SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration).CameraList)}]");
+        Console.WriteLine($"Saved role configuration cameras: [{string.Join(", ", Saved(role).CameraList)}]");
 
         Console.WriteLine("8. Custom event and user commands:");
-        Console.WriteLine($"Saved role configuration CommunicationEvent: {SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration).CommunicationEvent}");
-        engine.EventReceived += (s, e) => Console.WriteLine($"Event from the role: custom event {((CustomEventInstance)e.Event).Id.EventId}: {((CustomEventInstance)e.Event).Message}");
+        Console.WriteLine($"Saved role configuration CommunicationEvent: {Saved(role).CommunicationEvent}");
+        engine.EventReceived += (s, e) => { var ev = (CustomEventInstance)e.Event; Console.WriteLine($"Event from the role: custom event {ev.Id.EventId}: {ev.Message}"); };
         engine.SetEventFilter(new List<EventType> { EventType.CustomEvent });
         foreach (var command in typeof(PluginModule).GetMethods().Where(m => m.GetCustomAttributes(typeof(Genetec.Sdk.Plugin.UserCommandAttribute), false).Length > 0))
             Console.WriteLine($"User command {command.Name}: {command.Invoke(plugin, null)}");
@@ -123,6 +123,8 @@ static class ServerHost
 
         plugin.Dispose();
     }
+
+    static PluginConfig Saved(Role role) => SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration);
 
     static void RaisePlate(Engine engine, Guid camera, string plate, DateTime? captured = null)
     {
