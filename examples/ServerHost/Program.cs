@@ -100,7 +100,8 @@ static class ServerHost
         var changed = Saved(role);
         changed.CameraList.Remove(CameraGuids[1]);
         engine.UpdateFromDirectory(RoleGuid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
-        Thread.Sleep(500);
+        // The plate manager re-checks its cameras last and then tracks the new camera count.
+        while (!TrackerFactory.Instance.Events.Contains("Search session running CameraCount=1")) Thread.Sleep(100);
         RaisePlate(engine, CameraGuids[1], "CAM2B");
         using (var connection = new SqlConnection(connectionString))
         {
@@ -109,7 +110,7 @@ static class ServerHost
             Print(connection, "SELECT LicensePlate FROM LicensePlateObjectModel WHERE LicensePlate LIKE 'CAM2%'");
         }
         engine.RemoveEntities(CameraGuids[0]);
-        Thread.Sleep(500);
+        for (int i = 0; i < 100 && Saved(role).CameraList.Count > 0; i++) Thread.Sleep(100);
         Console.WriteLine($"Saved role configuration cameras: [{string.Join(", ", Saved(role).CameraList)}]");
 
         Console.WriteLine("8. Custom event and user commands:");

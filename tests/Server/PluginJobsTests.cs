@@ -248,7 +248,8 @@ namespace Tests.Server
                 var changed = host.Saved;
                 changed.CameraList.Remove(RunningPlugin.CameraGuids[1]);
                 host.Engine.UpdateFromDirectory(host.Role.Guid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
-                Thread.Sleep(3000);
+                // The plate manager re-checks its cameras last and then tracks the new camera count.
+                while (!TrackerFactory.Instance.Events.Contains("Search session running CameraCount=2")) Thread.Sleep(100);
                 host.RaisePlate(RunningPlugin.CameraGuids[1], "CAM2B", RunningPlugin.RecordingStart);
                 host.Engine.RemoveEntities(RunningPlugin.CameraGuids[0]);
                 var deadline = DateTime.UtcNow.AddSeconds(30);
