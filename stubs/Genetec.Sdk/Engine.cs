@@ -12,7 +12,12 @@ using Genetec.Sdk.Workflows;
 
 namespace Genetec.Sdk
 {
-    public enum EntityType { None, Camera, VideoUnit, Role, SystemConfiguration, Alarm }
+    public enum EntityType { None, Camera, VideoUnit, Role, SystemConfiguration, Alarm, Folder }
+
+    public static class SdkGuids
+    {
+        public static readonly Guid SystemConfiguration = Entities.SystemConfiguration.SystemConfigurationGuid;
+    }
 
     public enum EventType { None, CustomEvent }
 
@@ -55,6 +60,9 @@ namespace Genetec.Sdk
         public ActionManager ActionManager { get; }
 
         public TransactionManager TransactionManager { get; }
+
+        /// <summary>The in-memory directory is always reachable.</summary>
+        public bool IsConnected => true;
 
         internal IEnumerable<Entity> Entities => entities.Values;
 

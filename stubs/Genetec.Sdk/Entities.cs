@@ -24,6 +24,11 @@ namespace Genetec.Sdk.Entities
 
         public EntityType EntityType { get; }
 
+        /// <summary>Host side: the entity tree that the camera selector walks.</summary>
+        public List<Guid> HierarchicalChildren { get; } = new List<Guid>();
+
+        public List<Guid> HierarchicalParents { get; } = new List<Guid>();
+
         internal Engine Engine { get; set; }
 
         internal void ApplyWithoutNotice(Action<Entity> change)
@@ -57,6 +62,9 @@ namespace Genetec.Sdk.Entities
         {
         }
 
+        /// <summary>The plug-in type the role runs.</summary>
+        public Guid SubType { get; set; }
+
         public string SpecificConfiguration
         {
             get => specificConfiguration;
@@ -76,6 +84,8 @@ namespace Genetec.Sdk.Entities
         }
 
         public string Manufacturer { get; }
+
+        public string FirmwareVersion { get; set; }
     }
 
     public class Camera : Entity
@@ -89,6 +99,9 @@ namespace Genetec.Sdk.Entities
         }
 
         public Guid Unit { get; }
+
+        /// <summary>Host side: the streams the camera offers, by media type.</summary>
+        public List<MediaStream> MetadataStreams { get; } = new List<MediaStream>();
 
         /// <summary>Device side: the unit recorded one metadata document at this time.</summary>
         public void AddMetadata(DateTime timestamp, string data)
@@ -183,5 +196,15 @@ namespace Genetec.Sdk.Entities
         public string Name { get; }
 
         public EntityType SourceEntityType { get; }
+    }
+
+    public class MediaStream
+    {
+        public MediaStream(Guid mediaType)
+        {
+            MediaType = mediaType;
+        }
+
+        public Guid MediaType { get; }
     }
 }

@@ -1,7 +1,24 @@
 // Stand-in for the host system's SDK event argument types. Not the host's code.
 using System;
 using System.Collections.Generic;
+using Genetec.Sdk.EventsArgs;
 using Genetec.Sdk.Queries;
+
+namespace Genetec.Sdk
+{
+    public class EntitiesInvalidatedEventArgs : EventArgs
+    {
+        public EntitiesInvalidatedEventArgs(IList<EntityUpdateInfo> entities, bool isLocalUpdate)
+        {
+            Entities = entities;
+            IsLocalUpdate = isLocalUpdate;
+        }
+
+        public IList<EntityUpdateInfo> Entities { get; }
+
+        public bool IsLocalUpdate { get; }
+    }
+}
 
 namespace Genetec.Sdk.EventsArgs
 {
@@ -16,19 +33,6 @@ namespace Genetec.Sdk.EventsArgs
         public Guid EntityGuid { get; }
 
         public EntityType EntityType { get; }
-    }
-
-    public class EntitiesInvalidatedEventArgs : EventArgs
-    {
-        public EntitiesInvalidatedEventArgs(IList<EntityUpdateInfo> entities, bool isLocalUpdate)
-        {
-            Entities = entities;
-            IsLocalUpdate = isLocalUpdate;
-        }
-
-        public IList<EntityUpdateInfo> Entities { get; }
-
-        public bool IsLocalUpdate { get; }
     }
 
     public class EntitiesRemovedEventArgs : EventArgs

@@ -11,6 +11,35 @@ using System.Threading;
 using System.Threading.Tasks;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.EventsArgs;
+using Genetec.Sdk.Queries;
+
+namespace Genetec.Sdk
+{
+    public class QueryCompletedEventArgs : EventArgs
+    {
+        public QueryCompletedEventArgs(DataTable data, bool success, ReportError error, string errorMessage, IList<ReportQueryResults> batches)
+        {
+            Data = data;
+            Success = success;
+            Error = error;
+            ErrorMessage = errorMessage;
+            Batches = batches;
+        }
+
+        public DataTable Data { get; }
+
+        public bool Success { get; }
+
+        public ReportError Error { get; }
+
+        public string ErrorMessage { get; }
+
+        /// <summary>Each result batch as the role sent it, keep-alive batches included.</summary>
+        public IList<ReportQueryResults> Batches { get; }
+
+        public bool HasValidData() => Success && Data != null;
+    }
+}
 
 namespace Genetec.Sdk.Queries
 {
@@ -192,6 +221,8 @@ namespace Genetec.Sdk.Queries
         protected override Task<QueryCompletedEventArgs> RunAsync() => reportManager.RunCustomQuery(this);
     }
 
+    public enum StringSearchMode { Contains, StartsWith }
+
     public class EntityConfigurationQuery : ReportQuery
     {
         private readonly Engine engine;
@@ -203,11 +234,26 @@ namespace Genetec.Sdk.Queries
 
         public List<EntityType> EntityTypeFilter { get; } = new List<EntityType>();
 
+        public string Name { get; set; }
+
+        public StringSearchMode NameSearchMode { get; set; }
+
+        public bool StrictResults { get; set; }
+
+        /// <summary>1-based page of PageSize rows; PageSize 0 gives every row.</summary>
+        public int Page { get; set; } = 1;
+
+        public int PageSize { get; set; }
+
         protected override Task<QueryCompletedEventArgs> RunAsync()
         {
             var data = new DataTable();
             data.Columns.Add("Guid", typeof(Guid));
-            foreach (var entity in engine.Entities.Where(e => EntityTypeFilter.Contains(e.EntityType)))
+            var matches = engine.Entities.Where(e => EntityTypeFilter.Contains(e.EntityType)
+                && (string.IsNullOrEmpty(Name) || (NameSearchMode == StringSearchMode.StartsWith
+                    ? e.Name.StartsWith(Name, StringComparison.OrdinalIgnoreCase)
+                    : e.Name.IndexOf(Name, StringComparison.OrdinalIgnoreCase) >= 0)));
+            foreach (var entity in PageSize > 0 ? matches.Skip((Page - 1) * PageSize).Take(PageSize) : matches)
             {
                 data.Rows.Add(entity.Guid);
             }
@@ -246,31 +292,6 @@ namespace Genetec.Sdk.Queries
         public Guid ResultSource { get; set; }
 
         public QueryResultError Error { get; set; }
-    }
-
-    public class QueryCompletedEventArgs : EventArgs
-    {
-        public QueryCompletedEventArgs(DataTable data, bool success, ReportError error, string errorMessage, IList<ReportQueryResults> batches)
-        {
-            Data = data;
-            Success = success;
-            Error = error;
-            ErrorMessage = errorMessage;
-            Batches = batches;
-        }
-
-        public DataTable Data { get; }
-
-        public bool Success { get; }
-
-        public ReportError Error { get; }
-
-        public string ErrorMessage { get; }
-
-        /// <summary>Each result batch as the role sent it, keep-alive batches included.</summary>
-        public IList<ReportQueryResults> Batches { get; }
-
-        public bool HasValidData() => Success && Data != null;
     }
 }
 

@@ -9,7 +9,7 @@ using System.Timers;
 using Telvonex;
 using ForensicSearchCommon;
 using ForensicSearchCommon.Communication;
-using ForensicSearchServer.Logging;
+using ForensicSearchCommon.Logging;
 using ForensicSearchServer.Modules;
 using ForensicSearchServer.Persistence.Modules;
 using Genetec.Sdk;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Text;
 using Telvonex.ApplicationTracking;
 using ForensicSearchCommon;
-using ForensicSearchCommon.CommunicationContract;
+using ForensicSearchCommon.Communication;
 using ForensicSearchCommon.Filters;
 using Genetec.Sdk.Workspace.Pages;
 using Genetec.Sdk.Workspace.Services;

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Telvonex.LoggerRegistryConfig;
 using ForensicSearchClient.Properties;
+using JetBrains.Annotations;
 using ForensicSearchCommon;
 using ForensicSearchCommon.Filters;
 

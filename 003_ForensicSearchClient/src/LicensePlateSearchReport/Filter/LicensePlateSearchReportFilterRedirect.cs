@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using ForensicSearchClient.Logging;
+using ForensicSearchCommon.Logging;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
 using Genetec.Sdk.Entities.Utilities;

@@ -1,5 +1,6 @@
 using System.Windows;
 using ForensicSearchClient.Properties;
+using JetBrains.Annotations;
 using ForensicSearchCommon.Filters;
 using System.ComponentModel;
 using Telvonex.LoggerRegistryConfig;

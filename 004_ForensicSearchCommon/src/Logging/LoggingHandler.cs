@@ -5,7 +5,7 @@ using System;
 using System.Management;
 using System.Reflection;
 
-namespace ForensicSearchServer.Logging
+namespace ForensicSearchCommon.Logging
 {
     public class LoggingHandler
     {
