@@ -100,8 +100,8 @@ static class ServerHost
         var changed = Saved(role);
         changed.CameraList.Remove(CameraGuids[1]);
         engine.UpdateFromDirectory(RoleGuid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
-        // The plate manager re-checks its cameras last and then tracks the new camera count.
-        while (!TrackerFactory.Instance.Events.Contains("Search session running CameraCount=1")) Thread.Sleep(100);
+        // Both managers track the new camera count once they have re-checked their cameras.
+        while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=1") < 2) Thread.Sleep(100);
         RaisePlate(engine, CameraGuids[1], "CAM2B");
         using (var connection = new SqlConnection(connectionString))
         {

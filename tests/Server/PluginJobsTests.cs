@@ -225,7 +225,7 @@ namespace Tests.Server
             host.Engine.EventReceived += (s, e) => raised.Add(((CustomEventInstance)e.Event).Id.EventId);
             int saved = host.Saved.CommunicationEvent;
             var timer = (System.Timers.Timer)typeof(PluginModule).GetField("aliveTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Plugin);
-            int trackedBefore = TrackerFactory.Instance.Events.Count(e => e.StartsWith("Search session running"));
+            int trackedBefore = TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=3");
 
             Assert.Equal("CE " + saved, host.Plugin.DebugMethodTwo());
             timer.Interval = 50;
@@ -248,8 +248,8 @@ namespace Tests.Server
                 var changed = host.Saved;
                 changed.CameraList.Remove(RunningPlugin.CameraGuids[1]);
                 host.Engine.UpdateFromDirectory(host.Role.Guid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
-                // The plate manager re-checks its cameras last and then tracks the new camera count.
-                while (!TrackerFactory.Instance.Events.Contains("Search session running CameraCount=2")) Thread.Sleep(100);
+                // Both managers track the new camera count once they have re-checked their cameras.
+                while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2") < 2) Thread.Sleep(100);
                 host.RaisePlate(RunningPlugin.CameraGuids[1], "CAM2B", RunningPlugin.RecordingStart);
                 host.Engine.RemoveEntities(RunningPlugin.CameraGuids[0]);
                 var deadline = DateTime.UtcNow.AddSeconds(30);
