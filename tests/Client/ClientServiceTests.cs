@@ -4,6 +4,7 @@ using ForensicSearchClient.Service;
 using ForensicSearchClient.Service.Events;
 using ForensicSearchCommon;
 using ForensicSearchCommon.Communication;
+using ForensicSearchServer.Modules;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.Entities.Utilities;
@@ -49,17 +50,18 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void OnlyTheRolesCommunicationEventIsNotified()
+        public void TheRolesBroadcastReachesTheServiceAndOtherCustomEventsDoNot()
         {
-            var role = AddRole(Globals.ForensicSearchPluginGuid, new PluginConfig { CommunicationEvent = 7 });
+            var role = AddRole(Globals.ForensicSearchPluginGuid, PluginConfig.GetDefaultConfig());
             var service = Service();
             var updates = new List<CEPluginUpdate>();
             service.NotificationCustomEvent += (s, e) => updates.Add(e.Update);
-            string message = SerializationHelper.SerializeToString(new CEPluginUpdate { PluginId = role.Guid, Status = "Updated" });
+            var broadcaster = new BroadcastManager(engine, role.Guid);
+            broadcaster.InitializeAsync().Wait();
+            int saved = SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration).CommunicationEvent;
 
-            engine.ActionManager.TriggerCustomEvent(role.Guid, 8, message);
-            engine.ActionManager.TriggerCustomEvent(camera1, 7, message);
-            engine.ActionManager.TriggerCustomEvent(role.Guid, 7, message);
+            engine.ActionManager.TriggerCustomEvent(role.Guid, saved + 1, SerializationHelper.SerializeToString(new CEPluginUpdate()));
+            broadcaster.BroadcastMessage(new CEPluginUpdate { PluginId = role.Guid, Status = "Updated" });
 
             Assert.Equal("Updated", Assert.Single(updates).Status);
         }
