@@ -68,8 +68,12 @@ namespace Tests.Server
             Plugin.Start();
             // The managers start some seconds after the role says it is running: wait for a stored plate.
             var deadline = DateTime.UtcNow.AddSeconds(60);
-            do RaisePlate(CameraGuids[0], "START", RecordingStart);
-            while (!Rows("SELECT LicensePlate FROM LicensePlateObjectModel").Any() && DateTime.UtcNow < deadline && Sleep());
+            RaisePlate(CameraGuids[0], "START", RecordingStart);
+            while (!Rows("SELECT LicensePlate FROM LicensePlateObjectModel").Any() && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(200);
+                RaisePlate(CameraGuids[0], "START", RecordingStart);
+            }
         }
 
         public PluginConfig Saved => SerializationHelper.DeserializeFromString<PluginConfig>(Role.SpecificConfiguration);
@@ -109,12 +113,6 @@ namespace Tests.Server
         }
 
         public void Dispose() => Plugin.Dispose();
-
-        private static bool Sleep()
-        {
-            Thread.Sleep(200);
-            return true;
-        }
 
         private static byte[] Frame()
         {

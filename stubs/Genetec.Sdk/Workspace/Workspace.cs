@@ -61,8 +61,6 @@ namespace Genetec.Sdk.Workspace
             this.workspace = workspace;
         }
 
-        public IReadOnlyList<Component> Registered => components;
-
         public void Register(Component component)
         {
             component.Initialize(workspace);
