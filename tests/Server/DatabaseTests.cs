@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Server
 {
-    // Runs against the SQL Server stand-in (stubs/SqlServer), which .ci/run starts on SQLSERVER_PORT.
+    // Runs against the SQL Server stand-in (stubs/SqlServer) on SQLSERVER_PORT; ./run-tests starts it (stubs/SqlServer/with-standin).
     public class DatabaseTests
     {
         private readonly string connectionString =
