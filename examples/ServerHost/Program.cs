@@ -1,6 +1,6 @@
 // Host example: does the host system's part only. It builds the stand-in engine with the plug-in's
 // role (saved configuration naming two cameras) and the cameras, creates the real PluginModule, hands
-// its DatabaseManager the database on the SQL Server stand-in (port from the setting SQLSERVER_PORT),
+// its DatabaseManager a new database of its own on the SQL Server stand-in (port from the setting SQLSERVER_PORT),
 // loads and starts the role, feeds camera 1's recorded metadata (metadata.xml) with frames and
 // licence-plate events, sends report queries, changes and removes cameras, runs the user commands,
 // and prints what comes back.
@@ -34,7 +34,7 @@ static class ServerHost
     static void Main()
     {
         string port = Environment.GetEnvironmentVariable("SQLSERVER_PORT") ?? "14330";
-        string connectionString = $"Data Source=127.0.0.1,{port};Initial Catalog=ForensicSearch;User Id=sa;Password=standin";
+        string connectionString = $"Data Source=127.0.0.1,{port};Initial Catalog=ForensicSearch{DateTime.UtcNow:yyyyMMddHHmmssfff};User Id=sa;Password=standin";
         new RegistryService("SOFTWARE\\Telvonex Communications\\TELVONEX Security Center Plugins").WriteBool("UsageDataCollection", true);
 
         var engine = new Engine();
@@ -58,6 +58,8 @@ static class ServerHost
         plugin.Start();
         while (!plugin.StateEntries[0].Description.Contains("running")) Thread.Sleep(100);
         PrintState(plugin);
+        // The jobs run once both managers have started on the role's two cameras, whether the database is new or reused.
+        while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2") < 2) Thread.Sleep(100);
 
         using (var connection = new SqlConnection(connectionString))
         {
