@@ -71,7 +71,7 @@ static class ServerHost
             Console.WriteLine("1. Forensic indexing of camera 1's metadata:");
             while (Scalar(connection, "SELECT COUNT(*) FROM CameraDataObjectModel WHERE LastReadTimestamp >= @time", RecordingStart.AddSeconds(3)) == 0) Thread.Sleep(200);
             Print(connection, "SELECT ObjectId, SourceId, MainObjectType, PrimaryColor, TravelDistance, BornTime, DeathTime, InnerHabitatWidth FROM VideoObjectModel");
-            Print(connection, "SELECT CameraId, LastReadTimestamp FROM CameraDataObjectModel");
+            Print(connection, "SELECT CameraId, LastReadTimestamp FROM CameraDataObjectModel ORDER BY CameraId");
 
             Console.WriteLine("3. Licence plates from the plate events of camera 1:");
             var system = (SystemConfiguration)engine.GetEntity(SystemConfiguration.SystemConfigurationGuid);
