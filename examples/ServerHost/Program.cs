@@ -58,7 +58,7 @@ static class ServerHost
         plugin.Start();
         while (!plugin.StateEntries[0].Description.Contains("running")) Thread.Sleep(100);
         PrintState(plugin);
-        // The jobs run once both managers have started on the role's two cameras, whether the database is new or reused.
+        // The jobs run once both managers have started on the role's two cameras, after the plug-in's start delay.
         while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2") < 2) Thread.Sleep(100);
 
         using (var connection = new SqlConnection(connectionString))
