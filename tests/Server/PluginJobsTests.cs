@@ -43,7 +43,7 @@ namespace Tests.Server
         public readonly PluginModule Plugin = new PluginModule();
         public readonly Role Role;
 
-        public RunningPlugin()
+        public RunningPlugin(Action<RunningPlugin> beforeStart = null)
         {
             new RegistryService("SOFTWARE\\Telvonex Communications\\TELVONEX Security Center Plugins").WriteBool("UsageDataCollection", true);
             var unit = Engine.AddEntity(new VideoUnit(Guid.NewGuid(), "Unit 1", "Telvonex"));
@@ -64,6 +64,7 @@ namespace Tests.Server
 
             ((SystemConfiguration)Engine.GetEntity(SystemConfiguration.SystemConfigurationGuid)).CustomEventService.Add(new CustomEvent(100, "ALPV.Lost", EntityType.Camera));
             Plugin.DatabaseManager.Deploy(ConnectionString);
+            beforeStart?.Invoke(this);
             Plugin.Initialize(Engine, RoleGuid);
             Plugin.Start();
             // The managers start some seconds after the role says it is running: wait for a stored plate.
@@ -238,16 +239,20 @@ namespace Tests.Server
 
     public class RoleChangeTests
     {
-        [Fact]
-        public void CameraDroppedElsewhereIsNoLongerWatchedAndARemovedCameraLeavesTheConfiguration()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // the cameras' searches have ended with an error: their table is gone
+        public void CameraDroppedElsewhereIsNoLongerWatchedAndARemovedCameraLeavesTheConfiguration(bool searchesFailed)
         {
-            using (var host = new RunningPlugin())
+            using (var host = new RunningPlugin(searchesFailed ? h => h.Rows("DROP TABLE CameraDataObjectModel") : (Action<RunningPlugin>)null))
             {
+                int tracked = TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2");
                 var changed = host.Saved;
                 changed.CameraList.Remove(RunningPlugin.CameraGuids[1]);
                 host.Engine.UpdateFromDirectory(host.Role.Guid, r => ((Role)r).SpecificConfiguration = SerializationHelper.SerializeToString(changed));
                 // Both managers track the new camera count once they have re-checked their cameras.
-                while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2") < 2) Thread.Sleep(100);
+                var refreshed = DateTime.UtcNow.AddSeconds(30);
+                while (TrackerFactory.Instance.Events.Count(e => e == "Search session running CameraCount=2") < tracked + 2 && DateTime.UtcNow < refreshed) Thread.Sleep(100);
                 host.RaisePlate(RunningPlugin.CameraGuids[1], "CAM2B", RunningPlugin.RecordingStart);
                 host.Engine.RemoveEntities(RunningPlugin.CameraGuids[0]);
                 var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -255,6 +260,37 @@ namespace Tests.Server
 
                 Assert.Empty(host.Rows("SELECT LicensePlate FROM LicensePlateObjectModel WHERE LicensePlate = 'CAM2B'"));
                 Assert.Equal(new[] { RunningPlugin.CameraGuids[2] }, host.Saved.CameraList);
+            }
+        }
+    }
+
+    public class SnapshotTests
+    {
+        [Fact]
+        public void AFrameRecordedWithoutImageLeavesOnlyItsOwnRowWithoutSnapshot()
+        {
+            using (var host = new RunningPlugin())
+            {
+                // Camera 2 recorded camera 1's scene ten minutes later, but its archive kept no images.
+                var camera2 = (Camera)host.Engine.GetEntity(RunningPlugin.CameraGuids[1]);
+                foreach (var packet in XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metadata.xml")).Root.Elements())
+                {
+                    var time = DateTime.Parse(packet.Descendants().First(e => e.Name.LocalName == "Frame").Attribute("UtcTime").Value).ToUniversalTime().AddMinutes(10);
+                    camera2.AddMetadata(time, packet.ToString());
+                    camera2.AddFrame(time, null);
+                }
+                host.RaisePlate(RunningPlugin.CameraGuids[0], "SNAP1", RunningPlugin.RecordingStart);
+                host.RaisePlate(RunningPlugin.CameraGuids[1], "SNAP2", RunningPlugin.RecordingStart.AddMinutes(10));
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (host.Rows("SELECT ObjectId FROM VideoObjectModel").Count < 4 && DateTime.UtcNow < deadline) Thread.Sleep(200);
+
+                var objects = host.Query(Globals.ForensicSearchReportGuid, "", RunningPlugin.RecordingStart.AddMinutes(-1), query => query.FilterData = null);
+                var plates = host.Query(Globals.LicensePlateSearchReportGuid, new LicensePlateSearchReportFilter { LicensePlate = "SNAP" }, RunningPlugin.RecordingStart.AddMinutes(-1));
+
+                Assert.Equal(4, objects.Data.Rows.Count);
+                Assert.All(objects.Data.Rows.Cast<DataRow>(), row => Assert.Equal((Guid)row["Camera"] == RunningPlugin.CameraGuids[0], row["IncidentImage"] is byte[]));
+                Assert.Equal(2, plates.Data.Rows.Count);
+                Assert.All(plates.Data.Rows.Cast<DataRow>(), row => Assert.Equal((string)row["License Plate"] == "SNAP1", row["IncidentImage"] is byte[]));
             }
         }
     }

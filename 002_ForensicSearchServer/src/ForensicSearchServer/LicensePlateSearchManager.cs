@@ -38,7 +38,7 @@ namespace ForensicSearchServer
         private readonly IDbManager myDbManager;
 
         /// <summary>
-        /// Guards cameraList for the refresh, remove and add paths.
+        /// Guards cameraList for the refresh, remove and add paths and the event check.
         /// </summary>
         private readonly object cameraListLock = new object();
 
@@ -221,9 +221,12 @@ namespace ForensicSearchServer
             {
                 // Events from cameras outside the watched set are dropped before any event lookup
                 // or parsing.
-                if (!this.cameraList.Contains(e.SourceGuid))
+                lock (this.cameraListLock)
                 {
-                    return;
+                    if (!this.cameraList.Contains(e.SourceGuid))
+                    {
+                        return;
+                    }
                 }
 
                 if (e.EventType == EventType.CustomEvent)

@@ -45,7 +45,7 @@ namespace ForensicSearchServer
         private readonly DbManager pluginDbManager = new DbManager();
         /// <summary>
         /// Stays null until OnPluginStartAsync runs, after its ten-second delay; the removal and
-        /// invalidation handlers call into it.
+        /// invalidation handlers call into it. Not created once the plugin is disposed.
         /// </summary>
         private SearchManager searchManager;
         private LicensePlateSearchManager licensePlateSearchManager;
@@ -55,6 +55,7 @@ namespace ForensicSearchServer
         /// </summary>
         private PluginConfig mpluginConfig;
         private QueryManager mqueryManager;
+        private bool isDisposed;
         private Logger mlogger = Logger.CreateClassLogger(typeof(PluginModule));
 
         /// <summary>
@@ -203,6 +204,7 @@ namespace ForensicSearchServer
         {
             if (disposing)
             {
+                this.isDisposed = true;
                 // Detaches the engine handlers first, so no removal or invalidation callback
                 // reaches managers that are about to be disposed.
                 if (this.Engine != null)
@@ -238,8 +240,13 @@ namespace ForensicSearchServer
                 foreach (EntityUpdateInfo entity in e.Entities.Where(i => i.EntityType == EntityType.Camera))
                 {
                     Telvonex.LoggerRegistryConfig.Log.Debug($"Camera {entity.EntityGuid} removed from system, " + "stop search and remove from database", new object[] { });
-                    await this.searchManager.RemoveCameraAsync(entity.EntityGuid);
-                    this.licensePlateSearchManager.RemoveCamera(entity.EntityGuid);
+                    // During the start delay the managers do not exist yet; they are later built
+                    // from the trimmed configuration.
+                    if (this.searchManager != null)
+                    {
+                        await this.searchManager.RemoveCameraAsync(entity.EntityGuid);
+                    }
+                    this.licensePlateSearchManager?.RemoveCamera(entity.EntityGuid);
                     Role pluginRole = Engine.GetEntity(PluginGuid) as Role;
                     // If the role entity cannot be found, the method returns at once, and any
                     // cameras later in the removed list are not processed.
@@ -272,6 +279,10 @@ namespace ForensicSearchServer
                 this.ModifyPluginState(new PluginStateEntry("RoleLoaded", "Plugin is up and running"));
 
                 await Task.Delay(TimeSpan.FromSeconds(10));
+                if (this.isDisposed)
+                {
+                    return;
+                }
 
                 // The forensic searches are started before the license plate manager, whose
                 // constructor subscribes to engine events and sets the event filter.

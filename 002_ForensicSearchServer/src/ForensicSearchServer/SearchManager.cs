@@ -70,10 +70,16 @@ namespace ForensicSearchServer
                 if (this.cameraDictionary.TryGetValue(cameraGuid, out var taskData))
                 {
                     // Cancels and then awaits, so the search has ended before its entry is
-                    // removed; an exception thrown by the task comes out of the await after the
-                    // finally block releases the semaphore.
+                    // removed; a search that ended with an exception is logged and removed too.
                     taskData.Cts.Cancel();
-                    await taskData.Task;
+                    try
+                    {
+                        await taskData.Task;
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Debug($"cameraSearch for {cameraGuid} had failed: {ex}", new object[] { });
+                    }
                     Log.Debug($"cameraSearch stoped for {cameraGuid} ", new object[] { });
                 }
                 else
@@ -114,8 +120,16 @@ namespace ForensicSearchServer
                         {
                             taskData.Cts.Cancel();
                             // Cameras being removed are awaited one after another, so a refresh
-                            // takes at least as long as all of those searches take to stop.
-                            await taskData.Task;
+                            // takes at least as long as all of those searches take to stop. A
+                            // search that ended with an exception is logged and removed too.
+                            try
+                            {
+                                await taskData.Task;
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Debug($"cameraSearch for {camera.Key} had failed: {ex}", new object[] { });
+                            }
                             Log.Debug($"cameraSearch stoped for {camera.Key} ", new object[] { });
                         }
                         else

@@ -62,9 +62,9 @@ namespace ForensicSearchServer.ForensicSearch
                     {
                         foreach (DataRow row in args.Data.Rows)
                         {
-                            var picture = (byte[])row["Thumbnail"];
-                            // Rows without thumbnail bytes are skipped, so an object can end up
-                            // with no image.
+                            var picture = row["Thumbnail"] as byte[];
+                            // Rows without thumbnail bytes (null, DBNull or empty) are skipped, so
+                            // an object can end up with no image.
                             if (picture == null || picture.Length == 0)
                                 continue;
 
@@ -136,7 +136,7 @@ namespace ForensicSearchServer.ForensicSearch
 
                 using (var ms = new MemoryStream(image))
                 {
-                    var sourceBitmap = new Bitmap(ms);
+                    using var sourceBitmap = new Bitmap(ms);
                     var cropArea = CreateCropRectangle(sourceBitmap.Height, sourceBitmap.Width, centerX, centerY,
                         videoObject.HighlightBoundingRectWidth, videoObject.HighlightBoundingRectHeight);
 

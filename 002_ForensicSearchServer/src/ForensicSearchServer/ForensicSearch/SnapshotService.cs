@@ -93,9 +93,8 @@ namespace ForensicSearchServer.ForensicSearch
                     {
                         foreach (DataRow row in eventArgs.Data.Rows)
                         {
-                            // A DBNull in this column would fail the cast and make the whole call
-                            // return null through the catch.
-                            var image = (byte[])row["Thumbnail"];
+                            // A DBNull in this column gives null, so only that row is skipped.
+                            var image = row["Thumbnail"] as byte[];
                             if (image != null && image.Length > 0)
                             {
                                 var context = (Guid)row["Context"];

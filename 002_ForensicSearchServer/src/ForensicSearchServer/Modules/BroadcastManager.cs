@@ -38,9 +38,12 @@ namespace ForensicSearchServer.Modules
                 pluginConfig = SerializationHelper.DeserializeFromString<PluginConfig>(plugin.SpecificConfiguration);
             }
             pluginConfig.CommunicationEvent = customEvent;
-            // If the entity is not a Role, plugin is null and this assignment throws even though a
-            // default config was built.
-            plugin.SpecificConfiguration = SerializationHelper.SerializeToString(pluginConfig);
+            // With no Role to hold it, the configuration is not saved; the event number is still
+            // kept here for BroadcastMessage.
+            if (plugin != null)
+            {
+                plugin.SpecificConfiguration = SerializationHelper.SerializeToString(pluginConfig);
+            }
         }
 
         public void BroadcastMessage(CEPluginUpdate message)

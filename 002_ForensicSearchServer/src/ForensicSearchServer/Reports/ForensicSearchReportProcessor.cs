@@ -37,6 +37,12 @@ namespace ForensicSearchServer.Reports
 
         private CancellationTokenSource cts = new CancellationTokenSource();
 
+        /// <summary>
+        /// Taken while the token source is cancelled, disposed or replaced, so CancelSearch never
+        /// cancels a disposed source.
+        /// </summary>
+        private readonly object ctsLock = new object();
+
         public ForensicSearchReportProcessor(IDbManager dbManager, IEngine engine)
         {
             this.dbManager = dbManager;
@@ -51,14 +57,17 @@ namespace ForensicSearchServer.Reports
         {
             Log.Debug("ProcessForensicSearchReportCustomQuery");
 
-            // Cancelling last query
-            cts?.Cancel();
-            cts?.Dispose();
-
             // A fresh token and snapshot service per query, so cancelling the old search does not
-            // affect this one.
-            cts = new CancellationTokenSource();
-            snapshotService = new SnapshotService();
+            // affect this one; this search keeps its own two for all of its chunks.
+            CancellationTokenSource searchCts;
+            lock (ctsLock)
+            {
+                // Cancelling last query
+                cts?.Cancel();
+                cts?.Dispose();
+                searchCts = cts = new CancellationTokenSource();
+            }
+            var searchSnapshotService = snapshotService = new SnapshotService();
             if (isQueryCancelled())
             {
                 Log.Debug("Query cancelled");
@@ -114,10 +123,17 @@ namespace ForensicSearchServer.Reports
             Timer timer = new Timer(KeepAlive, sendQueryResultBatch, 60000, 60000);
 
             // The query blocks this thread; CancelSearch cancels its connection from outside.
-            List<VideoObject> result = dbManager.GetVideoObjects(cameras, startTime, endTime, objectTypeFilter, forensicReportFilter.VehicleColor, forensicReportFilter.UpperBodyColor, forensicReportFilter.LowerBodyColor, query.MaximumResultCount).ToList();
-            // Disposed right after the query so no keep-alive batch is interleaved with result
-            // batches.
-            timer.Dispose();
+            List<VideoObject> result;
+            try
+            {
+                result = dbManager.GetVideoObjects(cameras, startTime, endTime, objectTypeFilter, forensicReportFilter.VehicleColor, forensicReportFilter.UpperBodyColor, forensicReportFilter.LowerBodyColor, query.MaximumResultCount).ToList();
+            }
+            finally
+            {
+                // Disposed right after the query, also when it throws, so no keep-alive batch is
+                // interleaved with result batches or sent after the search ends.
+                timer.Dispose();
+            }
 
             if (maskService.IsAnyAreaSelected)
             {
@@ -168,7 +184,7 @@ namespace ForensicSearchServer.Reports
 
                     // Each chunk is awaited before the next starts, so batches reach the client in
                     // order and at most ten snapshots are requested at once.
-                    await snapshotService.GetSnapshotsAsync(engine, chunk.ToList(), timeout, cts).ContinueWith(
+                    await searchSnapshotService.GetSnapshotsAsync(engine, chunk.ToList(), timeout, searchCts).ContinueWith(
                         t =>
                     {
                         // chunkCounter is read inside the continuation but the await ensures it
@@ -267,7 +283,10 @@ namespace ForensicSearchServer.Reports
         /// </summary>
         public void CancelSearch()
         {
-            cts.Cancel();
+            lock (ctsLock)
+            {
+                cts.Cancel();
+            }
             Log.Debug("CancelSearch CancelGetVideoObjectConnection");
             dbManager.CancelGetVideoObjectConnection();
         }

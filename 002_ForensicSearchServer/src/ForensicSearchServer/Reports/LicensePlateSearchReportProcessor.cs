@@ -29,6 +29,12 @@ namespace ForensicSearchServer.Reports
         private bool disposedValue;
         private CancellationTokenSource cts = new CancellationTokenSource();
 
+        /// <summary>
+        /// Taken while the token source is cancelled, disposed or replaced, so CancelSearch never
+        /// cancels a disposed source.
+        /// </summary>
+        private readonly object ctsLock = new object();
+
         public LicensePlateSearchReportProcessor(IDbManager dbManager, IEngine engine)
         {
             this.dbManager = dbManager;
@@ -38,11 +44,15 @@ namespace ForensicSearchServer.Reports
         public async Task ProcessLicencePlateSearchReportCustomQueryAsync(List<Guid> cameras, CustomQuery query, Func<bool> isQueryCancelled, SendQueryResultBatch sendQueryResultBatch)
         {
             Log.Debug("ProcessLicensePlateSearchReportCustomQuery");
-            // Starting a new query cancels any earlier query still fetching images, since they
-            // share the token source.
-            cts?.Cancel();
-            cts?.Dispose();
-            cts = new CancellationTokenSource();
+            // Starting a new query cancels any earlier query still fetching images; this query
+            // keeps its own token source for all of its chunks.
+            CancellationTokenSource searchCts;
+            lock (ctsLock)
+            {
+                cts?.Cancel();
+                cts?.Dispose();
+                searchCts = cts = new CancellationTokenSource();
+            }
 
             // Checked before any database work so a query already cancelled costs nothing.
             if (isQueryCancelled.Invoke())
@@ -73,13 +83,19 @@ namespace ForensicSearchServer.Reports
             TrackerFactory.Instance.TrackEvent("License Plate Search", "TimeRangeDays", query.TimeRange.TimeSpan.TotalDays);
             Log.Debug($"Query start {start} end {end}");
 
-            // The timer must be created before the blocking query and disposed right after it. If
-            // the query throws, it is not disposed here.
+            // The timer must be created before the blocking query and disposed right after it,
+            // also when the query throws.
             var keepAliveTimer = new KeepAliveTimer(sendQueryResultBatch);
 
-            List<LicensePlateObject> objects = dbManager.GetLicensePlateObjects(cameras, start, end, licensePlateFilter, query.MaximumResultCount).ToList();
-
-            keepAliveTimer.Dispose();
+            List<LicensePlateObject> objects;
+            try
+            {
+                objects = dbManager.GetLicensePlateObjects(cameras, start, end, licensePlateFilter, query.MaximumResultCount).ToList();
+            }
+            finally
+            {
+                keepAliveTimer.Dispose();
+            }
 
             Log.Debug($"Report found {objects.Count()} rows in database");
             if (!IncludeImages.GetValueOrDefault(true))
@@ -95,7 +111,7 @@ namespace ForensicSearchServer.Reports
                     engine,
                     chunk => SnapshotSearchConverter.ConvertList(chunk.ToList()),
                     1000,
-                    cts,
+                    searchCts,
                     AddColumns,
                     CreateRow,
                     s => s.ID,
@@ -113,7 +129,10 @@ namespace ForensicSearchServer.Reports
         /// </summary>
         public void CancelSearch()
         {
-            cts.Cancel();
+            lock (ctsLock)
+            {
+                cts.Cancel();
+            }
             Log.Debug("CancelSearch CancelGetLicensePlateObjectsConnection");
             dbManager.CancelGetLicensePlateObjectsConnection();
         }

@@ -215,9 +215,9 @@ namespace ForensicSearchServer.Persistence.Modules
             var local_mapper = new MapperConfiguration(cfg => {
                 // The mapper is rebuilt on every call. It builds the bounding rectangle from four
                 // columns: left 10, top 20, width 30 and height 40 become RectangleF(10, 20, 30,
-                // 40). Unlike the shared mapper, it has no rule that fills TimeStamp from
-                // CreatedOn.
+                // 40). Like the shared mapper, it fills TimeStamp from CreatedOn.
                 cfg.CreateMap<VideoObjectModel, VideoObject>()
+                .ForMember(dest => dest.TimeStamp, opt => opt.MapFrom(src => src.CreatedOn))
                 .ForMember(dest => dest.HighlightBoundingRect, opt => opt.MapFrom(src => new System.Drawing.RectangleF(src.HighlightBoundingRectLeft, src.HighlightBoundingRectTop, src.HighlightBoundingRectWidth, src.HighlightBoundingRectHeight)));
             }).CreateMapper();
 

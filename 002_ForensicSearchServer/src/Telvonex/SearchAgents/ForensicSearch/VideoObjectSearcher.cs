@@ -129,7 +129,9 @@ namespace Telvonex.SearchAgents.ForensicSearch
         /// <summary>
         /// Gets how many match is found.
         /// </summary>
-        public int MatchCount { get; private set; }
+        public int MatchCount => matchCount;
+
+        private int matchCount;
 
         private readonly VideoObjectCache videoObjectCache = new VideoObjectCache();
 
@@ -144,7 +146,7 @@ namespace Telvonex.SearchAgents.ForensicSearch
                 videoObjectCache.Reset();
             }
             this.searchParameters = searchParameters;
-            MatchCount = 0;
+            matchCount = 0;
             // Awaited before the readers start, so cached matches are raised before any match from
             // the recordings. If ct is already cancelled, this throws.
             await SearchCacheAsync(searchParameters, ct);
@@ -159,21 +161,25 @@ namespace Telvonex.SearchAgents.ForensicSearch
                 var videoObjectSource = new VideoObjectReader(new MetadataPlaybackReader());
                 videoObjectSource.OnObjectsFound += VideoObjectReader_OnObjectsFound;
                 var deviceReport = videoObjectCache.GetDeviceReport(deviceParameter.DeviceId);
-                // Each reader gets a parameter set with this one device and null time ranges. Sort
+                // Each reader gets a parameter set with this one device and its time ranges. Sort
                 // order and cookie are copied from the caller.
                 var singleDeviceParameters = new SearchParameters(new List<DeviceParameters>
                     {
-                        new DeviceParameters(deviceParameter.Device, null)
+                        new DeviceParameters(deviceParameter.Device, deviceParameter.TimeRanges)
                     },
                     searchParameters.AscendingOrder,
                     searchParameters.Cookie);
-                remainingDevices.Add(new DeviceParameters(deviceParameter.Device, null));
+                remainingDevices.Add(new DeviceParameters(deviceParameter.Device, deviceParameter.TimeRanges));
                 tasks.Add(videoObjectSource.StartAsync(singleDeviceParameters, m_sdkEngine, dbManager, ct));
             }
 
             // Completes when every device reader finishes. If any reader faults or is cancelled,
-            // its exception is rethrown here.
+            // its exception is rethrown here. Each reader's report is then merged into the cache.
             await Task.WhenAll(tasks);
+            foreach (var report in tasks.SelectMany(t => t.Result.DeviceReports))
+            {
+                videoObjectCache.AddDeviceReport(report.Key, report.Value);
+            }
             return videoObjectCache.SearchReport;
         }
 
@@ -214,8 +220,8 @@ namespace Telvonex.SearchAgents.ForensicSearch
         private void HandleNewObjects(IEnumerable<VideoObject> videoObjects, object cookie)
         {
             // Counts batches, not objects. One call can carry many objects, or none when the cache
-            // lookup finds nothing.
-            MatchCount++;
+            // lookup finds nothing. Readers call this from several threads at once.
+            Interlocked.Increment(ref matchCount);
             OnMatch?.Invoke(this, new VideoObjectsFoundEventArgs(videoObjects, cookie));
         }
 
@@ -246,6 +252,11 @@ namespace Telvonex.SearchAgents.ForensicSearch
         /// <param name="e">The <see cref="VideoObjectsFoundEventArgs"/> instance containing the event data.</param>
         private void VideoObjectReader_OnObjectsFound(object sender, VideoObjectsFoundEventArgs e)
         {
+            // Found objects are kept in the cache, so a repeated search can answer from it.
+            foreach (var videoObject in e.VideoObjects)
+            {
+                videoObjectCache.AddIfNotExist(videoObject);
+            }
             HandleNewObjects(e.VideoObjects, e.Cookie);
         }
     }

@@ -136,11 +136,11 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             else
             {
                 // When searching backwards, frames arrive newest first, so the oldest cached frame
-                // is the first in the list. An object is closed once the incoming time is more
+                // is the last in the list. An object is closed once the incoming time is more
                 // than 10 minutes before that frame.
                 objectIdsToBeRemoved = frameCache
                 .Where(f => f.Key.DeviceId == deviceId)
-                .Where(f => vmsUtcTime - f.Value.First().VmsUtcTime < TimeSpan.FromMinutes(-10))
+                .Where(f => vmsUtcTime - f.Value.Last().VmsUtcTime < TimeSpan.FromMinutes(-10))
                 .Select(k => k.Key);
             }
             // The ids are copied with ToList first, because HandleCompleteObject removes entries
