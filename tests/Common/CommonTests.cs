@@ -49,6 +49,7 @@ namespace Tests.Common
             Assert.Null(copy.IncludeImages);
             Assert.Equal(camera, copy.CameraSelectionAreas[0].Camera);
             Assert.Equal(16, copy.CameraSelectionAreas[0].MaskWidth);
+            Assert.Equal(new[] { 0, 320 }, new[] { copy.CameraSelectionAreas[0].MaskToImageX(640), copy.CameraSelectionAreas[0].MaskToImageWidth(640) });
 
             var plate = RoundTrip(new LicensePlateSearchReportFilter { LicensePlate = "ABC123", IncludeImages = false });
             Assert.Equal("ABC123", plate.LicensePlate);

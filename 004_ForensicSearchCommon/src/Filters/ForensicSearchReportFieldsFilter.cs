@@ -115,10 +115,11 @@ namespace ForensicSearchCommon.Filters
     public class SelectionRectangle
     {
         /// <summary>
-        /// These are not DataMembers, so the grid size is not part of the saved data.
+        /// These are not DataMembers, so the grid size is not part of the saved data. Constants,
+        /// because deserialization runs no field initializers.
         /// </summary>
-        readonly int maskWidth = 32;
-        readonly int maskHeight = 32;
+        const int maskWidth = 32;
+        const int maskHeight = 32;
 
         public SelectionRectangle()
         {

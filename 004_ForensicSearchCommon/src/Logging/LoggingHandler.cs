@@ -51,15 +51,19 @@ namespace ForensicSearchCommon.Logging
         private string GetCpuIdentification()
         {
             string cpuInfo = string.Empty;
-            ManagementClass mc = new ManagementClass("win32_processor");
-            foreach (ManagementObject mo in mc.GetInstances())
+            using ManagementClass mc = new ManagementClass("win32_processor");
+            using ManagementObjectCollection instances = mc.GetInstances();
+            foreach (ManagementObject mo in instances)
             {
-                if (cpuInfo == string.Empty)
+                using (mo)
                 {
-                    // Takes only the first processor's id; with no processors the result is an
-                    // empty string.
-                    cpuInfo = mo.Properties["processorID"].Value.ToString();
-                    break;
+                    if (cpuInfo == string.Empty)
+                    {
+                        // Takes only the first processor's id; with no processors the result is an
+                        // empty string.
+                        cpuInfo = mo.Properties["processorID"].Value.ToString();
+                        break;
+                    }
                 }
             }
 

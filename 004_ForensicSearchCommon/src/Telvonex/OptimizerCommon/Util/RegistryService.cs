@@ -33,7 +33,7 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 // Reads open the key in the process's default view, so writes go to both machine
                 // views to be found from either bitness.
-                RegistryKey regKey = isUserSpecific ? Registry.CurrentUser.OpenSubKey(baseKeyPath) : Registry.LocalMachine.OpenSubKey(baseKeyPath);
+                using RegistryKey regKey = isUserSpecific ? Registry.CurrentUser.OpenSubKey(baseKeyPath) : Registry.LocalMachine.OpenSubKey(baseKeyPath);
                 if (regKey != null)
                 {
                     // A missing value yields defaultValue. A non-string value makes the cast
@@ -67,7 +67,7 @@ namespace Telvonex.OptimizerCommon.Util
                     RegistryHive hive = RegistryHive.CurrentUser;
 
                     // Write string
-                    GetAppKey(hive, RegistryView.Default).SetValue(name, value, RegistryValueKind.String);
+                    using (var key = GetAppKey(hive, RegistryView.Default)) key.SetValue(name, value, RegistryValueKind.String);
                 }
                 else
                 {
@@ -76,13 +76,13 @@ namespace Telvonex.OptimizerCommon.Util
                     RegistryHive hive = RegistryHive.LocalMachine;
 
                     // Write to Reg32 registry
-                    GetAppKey(hive, RegistryView.Registry32).SetValue(name, value, RegistryValueKind.String);
+                    using (var key = GetAppKey(hive, RegistryView.Registry32)) key.SetValue(name, value, RegistryValueKind.String);
 
                     // A 32-bit OS has only one view, so the 64-bit write is skipped there.
                     if (Environment.Is64BitOperatingSystem)
                     {
                         // Write to Reg64 registry
-                        GetAppKey(hive, RegistryView.Registry64).SetValue(name, value, RegistryValueKind.String);
+                        using (var key = GetAppKey(hive, RegistryView.Registry64)) key.SetValue(name, value, RegistryValueKind.String);
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace Telvonex.OptimizerCommon.Util
             bool returnValue = defaultValue;
             try
             {
-                RegistryKey regKey = isUserSpecific ? Registry.CurrentUser.OpenSubKey(baseKeyPath) : Registry.LocalMachine.OpenSubKey(baseKeyPath);
+                using RegistryKey regKey = isUserSpecific ? Registry.CurrentUser.OpenSubKey(baseKeyPath) : Registry.LocalMachine.OpenSubKey(baseKeyPath);
                 if (regKey != null)
                 {
                     // Accepts only a DWORD value; any nonzero number counts as true. A string or
@@ -138,19 +138,19 @@ namespace Telvonex.OptimizerCommon.Util
                     RegistryHive hive = RegistryHive.CurrentUser;
 
                     // Write int
-                    GetAppKey(hive, RegistryView.Default).SetValue(name, value, RegistryValueKind.DWord);
+                    using (var key = GetAppKey(hive, RegistryView.Default)) key.SetValue(name, value, RegistryValueKind.DWord);
                 }
                 else
                 {
                     RegistryHive hive = RegistryHive.LocalMachine;
 
                     // Write to Reg32 registry
-                    GetAppKey(hive, RegistryView.Registry32).SetValue(name, value, RegistryValueKind.DWord);
+                    using (var key = GetAppKey(hive, RegistryView.Registry32)) key.SetValue(name, value, RegistryValueKind.DWord);
 
                     if (Environment.Is64BitOperatingSystem)
                     {
                         // Write to Reg64 registry
-                        GetAppKey(hive, RegistryView.Registry64).SetValue(name, value, RegistryValueKind.DWord);
+                        using (var key = GetAppKey(hive, RegistryView.Registry64)) key.SetValue(name, value, RegistryValueKind.DWord);
                     }
                 }
             }
@@ -173,19 +173,19 @@ namespace Telvonex.OptimizerCommon.Util
                 if (isUserSpecific)
                 {
                     RegistryHive hive = RegistryHive.CurrentUser;
-                    GetAppKey(hive, RegistryView.Default).DeleteValue(name);
+                    using (var key = GetAppKey(hive, RegistryView.Default)) key.DeleteValue(name);
                 }
                 else
                 {
                     RegistryHive hive = RegistryHive.LocalMachine;
 
                     // Delete from Reg32 registry
-                    GetAppKey(hive, RegistryView.Registry32).DeleteValue(name);
+                    using (var key = GetAppKey(hive, RegistryView.Registry32)) key.DeleteValue(name);
 
                     if (Environment.Is64BitOperatingSystem)
                     {
                         // Delete from Reg64 registry
-                        GetAppKey(hive, RegistryView.Registry64).DeleteValue(name);
+                        using (var key = GetAppKey(hive, RegistryView.Registry64)) key.DeleteValue(name);
                     }
                 }
             }
@@ -197,11 +197,13 @@ namespace Telvonex.OptimizerCommon.Util
 
         /// <summary>
         /// Opens the key for writing, creating it (with any missing parents) if it does not exist.
-        /// Machine-wide keys need rights to write under the local machine hive.
+        /// Machine-wide keys need rights to write under the local machine hive. The caller disposes
+        /// the returned key.
         /// </summary>
         public RegistryKey GetAppKey(RegistryHive registryHive, RegistryView registryView)
         {
-            return RegistryKey.OpenBaseKey(registryHive, registryView).CreateSubKey(baseKeyPath, writable: true);
+            using var baseKey = RegistryKey.OpenBaseKey(registryHive, registryView);
+            return baseKey.CreateSubKey(baseKeyPath, writable: true);
         }
     }
 }
