@@ -46,14 +46,14 @@ namespace ForensicSearchClient.ConfigPages
 
 		private void CameraListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			// Only the items added by this event are checked.
+			// Enabled while any item stays selected, also after one of several is deselected.
 			if (e.AddedItems.Count > 0)
 			{
 				RemoveCamera.IsEnabled = true;
 				return;
 			}
 
-			RemoveCamera.IsEnabled =  false;
+			RemoveCamera.IsEnabled = this.cameraListBoxView.SelectedItems.Count > 0;
 		}
 
 		private void RemoveCamera_Click(object sender, RoutedEventArgs e)

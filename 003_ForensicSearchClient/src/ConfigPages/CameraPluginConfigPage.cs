@@ -109,18 +109,17 @@ namespace ForensicSearchClient.ConfigPages
                 return;
             }
 
-            // Detached so loading entries does not set IsDirty.
+            // Detached so loading entries does not set IsDirty. The previous role's cameras are
+            // cleared first, also when this role's configuration is empty.
             cameraList.CollectionChanged -= CameraList_CollectionChanged;
+            cameraList.Clear();
             if (String.IsNullOrWhiteSpace(pluginEntity.SpecificConfiguration))
             {
-                // With empty configuration the camera list is not cleared and the handler is not
-                // reattached, so later edits on this page will not mark it dirty.
                 pluginConfig = PluginConfig.GetDefaultConfig();
             }
             else
             {
                 pluginConfig = SerializationHelper.DeserializeFromString<PluginConfig>(pluginEntity.SpecificConfiguration);
-                cameraList.Clear();
                 foreach (Guid item in pluginConfig.CameraList)
                 {
                     var worlordCamera = Workspace.Sdk.GetEntity(item) as Camera;
@@ -135,8 +134,8 @@ namespace ForensicSearchClient.ConfigPages
                         cameraList.Add(new CameraData(item, worlordCamera.Name, worlordCamera.GetIcon(true)));
                     }
                 }
-                cameraList.CollectionChanged += CameraList_CollectionChanged;
             }
+            cameraList.CollectionChanged += CameraList_CollectionChanged;
             logger.TraceDebug("Config page refresh ");
             // An empty property name tells WPF every binding on this page must be re-read.
             OnPropertyChanged(String.Empty);

@@ -140,12 +140,10 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
         /// </summary>
         public void CancelSearch()
         {
-            // Cancels the current search, then blocks until its task ends, so no continuation
-            // touches the tree after this returns.
+            // Cancels the current search, then blocks until its task ends; the continuation only
+            // queues its UI work, and that work does nothing once the search is cancelled, so no
+            // continuation touches the tree after this returns.
             this.cts?.Cancel();
-
-            // Waiting on the UI thread can deadlock if the continuation is inside
-            // Dispatcher.Invoke at that moment.
             this.searchTask?.Wait();
             this.Dispatcher.Invoke(
                 delegate
@@ -180,7 +178,9 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
         {
             this.ClearItems();
             this.rootItems.Clear();
-            this.searchList.Clear();
+            // Each search fills a list of its own, so a query left running by a cancelled search
+            // cannot add to the list of a later one.
+            this.searchList = new List<SearchItem>();
 
             var sysConfigEntity = this.SdkEngine.GetEntity(SdkGuids.SystemConfiguration);
             if (sysConfigEntity != null)
@@ -196,34 +196,44 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
                         });
 
                 #pragma warning disable CA1416
-                // A new token source per search; the continuation reads this.cts, so a later
-                // Search replaces the source it checks.
-                this.cts = new CancellationTokenSource();
+                // A new token source per search; the search and its continuation keep their own.
+                var searchCts = this.cts = new CancellationTokenSource();
                 var stopwatch = new Stopwatch();
                 stopwatch.Start();
-                // The continuation runs whether SearchEntities completes or throws, so a failed
-                // search still builds the tree from whatever searchList holds.
-                this.searchTask = Task.Run(() => { this.SearchEntities(searchString, this.cts); }).ContinueWith(
-                    delegate
+                // The continuation runs whether SearchEntities completes or throws; a failed
+                // search is logged and still builds the tree from whatever searchList holds.
+                this.searchTask = Task.Run(() => { this.SearchEntities(searchString, searchCts); }).ContinueWith(
+                    delegate (Task search)
                     {
-                        if (!this.cts.IsCancellationRequested)
+                        if (search.IsFaulted)
+                        {
+                            Telvonex.LoggerRegistryConfig.Log.Error($"Config tool add camera search failed {search.Exception}");
+                        }
+
+                        if (!searchCts.IsCancellationRequested)
                         {
                             stopwatch.Stop();
                             Telvonex.LoggerRegistryConfig.Log.Debug($"Config tool add camera search time = {stopwatch.ElapsedMilliseconds} ms");
-                            this.Dispatcher.Invoke(
+                            // Queued, not waited for, because CancelSearch waits for this task on
+                            // the UI thread; a cancel before they run leaves tree and buttons alone.
+                            this.Dispatcher.InvokeAsync(
                                     delegate
                                     {
                                         // The root is built in search mode, so Expand shows only
                                         // entities in searchList and items are not registered in
                                         // treeItems.
-                                        this.rootItems.Add(new EntityItem(this.SdkEngine, this, sysConfigEntity, this.allreadyAddedCameras, true, this.searchList, searchString));
+                                        if (!searchCts.IsCancellationRequested)
+                                            this.rootItems.Add(new EntityItem(this.SdkEngine, this, sysConfigEntity, this.allreadyAddedCameras, true, this.searchList, searchString));
                                     });
 
-                            this.Dispatcher.Invoke(
+                            this.Dispatcher.InvokeAsync(
                                 delegate
                                 {
-                                    Mouse.OverrideCursor = null;
-                                    dialog.EnableButtonInput();
+                                    if (!searchCts.IsCancellationRequested)
+                                    {
+                                        Mouse.OverrideCursor = null;
+                                        dialog.EnableButtonInput();
+                                    }
                                 });
                         }
                     });
@@ -348,6 +358,8 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
         private async Task GetMatchingNodesAsync(string searchString, List<CameraData> allreadyAddedCameras)
         {
             const int pageSize = 10000;
+            // This search's own list, kept even if a later search replaces the field.
+            var searchList = this.searchList;
             // Paged entity configuration query for cameras and folders whose names contain the
             // search text.
             var query = this.SdkEngine.ReportManager.CreateReportQuery(ReportType.EntityConfiguration) as EntityConfigurationQuery;
@@ -386,7 +398,7 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
                             // Skips cameras already added and entities already in the result list.
                             if (allreadyAddedCameras.Where(i => i.Id == ent.Guid).Count() <= 0 && searchList.Where(i => i.Entity.Guid == ent.Guid).Count() <= 0)
                             {
-                                this.searchList.Add(new SearchItem(ent, true));
+                                searchList.Add(new SearchItem(ent, true));
                             }
                         }
                     }
@@ -403,7 +415,7 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
                 try
                 {
                     // Wait(token) stops waiting on cancel, but the query task itself keeps running
-                    // and may still add to searchList.
+                    // and may still add to the list this search started with.
                     this.GetMatchingNodesAsync(searchString, this.allreadyAddedCameras).Wait(cts.Token);
                     Telvonex.LoggerRegistryConfig.Log.Debug($"Config tool add camera search total entities = {this.entitiesCounter}");
                 } catch(OperationCanceledException) {

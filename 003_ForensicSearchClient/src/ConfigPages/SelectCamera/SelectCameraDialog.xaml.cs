@@ -42,7 +42,8 @@ namespace ForensicSearchClient.ConfigPages.SelectCamera
         public void EnableButtonInput()
         {
             this.CancelButton.IsEnabled = true;
-            this.OK_Button.IsEnabled = true;
+            // OK only with a selected item, as in CameraTree_SelectedItemChanged.
+            this.OK_Button.IsEnabled = CameraTree.SelectedItemList.Count > 0;
             this.InputText.IsEnabled = true;
             this.InputText.Focus();
         }

@@ -118,11 +118,11 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
         {
             Log.Debug(nameof(UpdateConfiguredCameras), Array.Empty<object>());
             // A camera is added only if its Guid is not listed yet, so the list never holds
-            // duplicates.
+            // duplicates. A camera the engine cannot resolve (deleted or not loaded) is left out.
             foreach (Guid cameraGuid in cameraList)
             {
                 Camera entity = this.myEngine.GetEntity(cameraGuid) as Camera;
-                if (!((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Any<ComboBoxItem>((Func<ComboBoxItem, bool>)(i => (Guid)i.Tag == cameraGuid)))
+                if (entity != null && !((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Any<ComboBoxItem>((Func<ComboBoxItem, bool>)(i => (Guid)i.Tag == cameraGuid)))
                     ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Add(new ComboBoxItem()
                     {
                         Content = (object)((Entity)entity).Name,
@@ -282,12 +282,12 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
                     {
                         foreach (object row in queryCompletedEventArgs.Data.Rows)
                         {
-                            byte[] bytes = (byte[])((DataRow)row)["Thumbnail"];
+                            byte[] bytes = ((DataRow)row)["Thumbnail"] as byte[];
                             if (bytes != null && bytes.Length != 0)
                             {
                                 using (MemoryStream memoryStream = new MemoryStream(bytes))
                                 {
-                                    Bitmap bitmap = new Bitmap((Stream)memoryStream);
+                                    using Bitmap bitmap = new Bitmap((Stream)memoryStream);
                                     Directory.CreateDirectory(ForensicSearchCommon.Globals.ApplicationUserDataFolder + this.thumbnailFolderName);
                                     // The old cache file is deleted first, and the new image is
                                     // then saved as JPEG under the same name.
@@ -323,6 +323,8 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             else
             {
                 this.imgOriginal.Source = (System.Windows.Media.ImageSource)this.ImageFromUri(new Uri(this.GetLocalThumbnailFile(cameraGuid)));
+                // Removed first, so a second ShowImage for the same fetch does not attach it twice.
+                this.drawImage.MouseDown -= new MouseButtonEventHandler(this.CanvasDraw_MouseDown);
                 this.drawImage.MouseDown += new MouseButtonEventHandler(this.CanvasDraw_MouseDown);
             }
         }

@@ -72,6 +72,8 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
                 }
 
                 _forensicSearchFilter = value;
+                // Every pass-through property now reads the new filter, so all bindings refresh.
+                OnPropertyChanged(string.Empty);
 
                 // The header text is derived from the object-type flags, so it has to be
                 // recomputed after the swap so it reads the new filter's flags rather than the old
@@ -547,7 +549,7 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             set
             {
                 _forensicSearchFilter.CameraSelectionAreas = value;
-                OnPropertyChanged(nameof(SelectionRectangle));
+                OnPropertyChanged(nameof(CameraSelectionAreas));
             }
         }
         #endregion

@@ -51,11 +51,12 @@ namespace ForensicSearchClient.LicensePlateSearchReport.Filter
             get => licensePlateSearchFilter;
             set
             {
-                // Swapping the filter raises no change notification, so bound controls keep
-                // showing old values until something else refreshes them.
+                // Swapping the filter refreshes every binding, since all wrapper properties now read
+                // the new instance.
                 if (licensePlateSearchFilter != value)
                 {
                     licensePlateSearchFilter = value;
+                    OnPropertyChanged(string.Empty);
                 }
             }
         }
