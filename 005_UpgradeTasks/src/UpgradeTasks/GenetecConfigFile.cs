@@ -20,7 +20,7 @@ namespace UpgradeTasks
             var latestVersion = new Version("0.0");
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey(path);
+                using var key = Registry.LocalMachine.OpenSubKey(path);
                 if (key != null)
                 {
                     var subKeyNames2 = key.GetSubKeyNames();

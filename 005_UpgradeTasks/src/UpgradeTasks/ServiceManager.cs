@@ -86,7 +86,7 @@ namespace UpgradeTasks
 
         public void EnableRecovery()
         {
-            System.Diagnostics.Process p = new System.Diagnostics.Process();
+            using System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo.FileName = "sc";
             p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             // Sets one restart action after 60000 ms, which is 60 s, with the failure count reset
@@ -104,10 +104,15 @@ namespace UpgradeTasks
         public async Task StartServiceAsync(CancellationToken ct)
         {
             serviceController.Refresh();
-            // A service that is still stopping is first waited on until Stopped, then started.
+            // A service that is still stopping is first waited on until Stopped, then started;
+            // a cancel during that wait leaves it as it is.
             if (serviceController.Status == ServiceControllerStatus.StopPending)
             {
                 await WaitForServiceStatusAsync(ServiceControllerStatus.Stopped, timeout, ct);
+                if (ct.IsCancellationRequested)
+                {
+                    return;
+                }
                 serviceController.Start();
             }
             else if (serviceController.Status != ServiceControllerStatus.StartPending &&
@@ -122,8 +127,9 @@ namespace UpgradeTasks
         public async Task StopServiceAsync(CancellationToken ct)
         {
             serviceController.Refresh();
-            // Stop is issued only from Running. StartPending first waits for Running, and any
-            // other state just waits for Stopped.
+            // Stop is issued only from Running. StartPending first waits for Running (a cancel
+            // during that wait leaves the service as it is), and any other state just waits for
+            // Stopped.
             if (serviceController.Status == ServiceControllerStatus.Running)
             {
                 serviceController.Stop();
@@ -131,6 +137,10 @@ namespace UpgradeTasks
             else if (serviceController.Status == ServiceControllerStatus.StartPending)
             {
                 await WaitForServiceStatusAsync(ServiceControllerStatus.Running, timeout, ct);
+                if (ct.IsCancellationRequested)
+                {
+                    return;
+                }
                 serviceController.Stop();
             }
             await WaitForServiceStatusAsync(ServiceControllerStatus.Stopped, timeout, ct);

@@ -66,8 +66,8 @@ namespace UpgradeTasks.Util
         string GetCpuIdentification()
         {
             string cpuId = string.Empty;
-            ManagementClass managClass = new ManagementClass("win32_processor");
-            var objCol = managClass.GetInstances();
+            using ManagementClass managClass = new ManagementClass("win32_processor");
+            using var objCol = managClass.GetInstances();
             foreach (ManagementObject managObj in objCol)
             {
                 if (cpuId == string.Empty)

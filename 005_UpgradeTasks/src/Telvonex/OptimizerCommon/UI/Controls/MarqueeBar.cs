@@ -19,6 +19,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 
         public void Start()
         {
+            // A timer from an earlier Start is stopped and released first.
+            timer?.Dispose();
             timer = new Timer()
             {
                 Interval = 10,                
@@ -38,7 +40,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             var graphics = e.Graphics;
-            graphics.FillRectangle(new SolidBrush(BackColor), e.ClipRectangle);
+            using (var backBrush = new SolidBrush(BackColor)) graphics.FillRectangle(backBrush, e.ClipRectangle);
             // The moving block is drawn only while the timer runs, so after Stop only the
             // background remains.
             if (timer != null && timer.Enabled)
@@ -52,14 +54,14 @@ namespace Telvonex.OptimizerCommon.UI.Controls
                 var x = (int)((elapsedTime.TotalSeconds * revPerSec % 1) * (e.ClipRectangle.Width + 2 * innerPanel.Width)) - innerPanel.Width;
 
                 innerPanel.Location = new Point(x, 0);
-                graphics.FillRectangle(new SolidBrush(ForeColor), innerPanel);
+                using (var foreBrush = new SolidBrush(ForeColor)) graphics.FillRectangle(foreBrush, innerPanel);
             }
 
             if (DesignMode)
             {
                 var rc = e.ClipRectangle;
                 rc.Size -= new Size(1, 1);
-                graphics.DrawRectangle(new Pen(Color.LightGray), rc);
+                using (var pen = new Pen(Color.LightGray)) graphics.DrawRectangle(pen, rc);
             }
         }
     }
