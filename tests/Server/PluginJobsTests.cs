@@ -54,13 +54,7 @@ namespace Tests.Server
             {
                 SpecificConfiguration = SerializationHelper.SerializeToString(new PluginConfig { CameraList = new List<Guid>(CameraGuids) }),
             });
-            var camera1 = (Camera)Engine.GetEntity(CameraGuids[0]);
-            foreach (var packet in XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metadata.xml")).Root.Elements())
-            {
-                var time = DateTime.Parse(packet.Descendants().First(e => e.Name.LocalName == "Frame").Attribute("UtcTime").Value).ToUniversalTime();
-                camera1.AddMetadata(time, packet.ToString());
-                camera1.AddFrame(time, Frame());
-            }
+            Record(CameraGuids[0], TimeSpan.Zero, Frame());
 
             ((SystemConfiguration)Engine.GetEntity(SystemConfiguration.SystemConfigurationGuid)).CustomEventService.Add(new CustomEvent(100, "ALPV.Lost", EntityType.Camera));
             Plugin.DatabaseManager.Deploy(ConnectionString);
@@ -74,6 +68,18 @@ namespace Tests.Server
             {
                 Thread.Sleep(200);
                 RaisePlate(CameraGuids[0], "START", RecordingStart);
+            }
+        }
+
+        // The camera records metadata.xml, later by the given time, with this image in each frame.
+        public void Record(Guid cameraGuid, TimeSpan later, byte[] image)
+        {
+            var camera = (Camera)Engine.GetEntity(cameraGuid);
+            foreach (var packet in XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metadata.xml")).Root.Elements())
+            {
+                var time = DateTime.Parse(packet.Descendants().First(e => e.Name.LocalName == "Frame").Attribute("UtcTime").Value).ToUniversalTime() + later;
+                camera.AddMetadata(time, packet.ToString());
+                camera.AddFrame(time, image);
             }
         }
 
@@ -272,13 +278,7 @@ namespace Tests.Server
             using (var host = new RunningPlugin())
             {
                 // Camera 2 recorded camera 1's scene ten minutes later, but its archive kept no images.
-                var camera2 = (Camera)host.Engine.GetEntity(RunningPlugin.CameraGuids[1]);
-                foreach (var packet in XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metadata.xml")).Root.Elements())
-                {
-                    var time = DateTime.Parse(packet.Descendants().First(e => e.Name.LocalName == "Frame").Attribute("UtcTime").Value).ToUniversalTime().AddMinutes(10);
-                    camera2.AddMetadata(time, packet.ToString());
-                    camera2.AddFrame(time, null);
-                }
+                host.Record(RunningPlugin.CameraGuids[1], TimeSpan.FromMinutes(10), null);
                 host.RaisePlate(RunningPlugin.CameraGuids[0], "SNAP1", RunningPlugin.RecordingStart);
                 host.RaisePlate(RunningPlugin.CameraGuids[1], "SNAP2", RunningPlugin.RecordingStart.AddMinutes(10));
                 var deadline = DateTime.UtcNow.AddSeconds(30);
