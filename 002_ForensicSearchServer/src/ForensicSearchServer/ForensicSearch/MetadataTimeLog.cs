@@ -10,20 +10,20 @@ using System.Threading;
 
 namespace ForensicSearchServer.ForensicSearch
 {
-    public class MetadaTimeLog : IDisposable
+    public class MetadataTimeLog : IDisposable
     {
         private readonly Stopwatch stopwatch = new Stopwatch();
         private readonly string logPrefix;
         private ulong timeSpent = 0;
         private ulong timeSpentMS = 0;
         private ulong objectCounter = 0;
-        private readonly int logFrequenzyMinutes = 15;
+        private readonly int logFrequencyMinutes = 15;
         private Timer logTimer;
 
-        public MetadaTimeLog(string id, string logid)
+        public MetadataTimeLog(string id, string logid)
         {
             // The first run and the period are both 15 minutes, which is 900000 milliseconds.
-            logTimer = new Timer(LogDataCallback, null, logFrequenzyMinutes * 60 * 1000, logFrequenzyMinutes * 60 * 1000);
+            logTimer = new Timer(LogDataCallback, null, logFrequencyMinutes * 60 * 1000, logFrequencyMinutes * 60 * 1000);
             logPrefix = id + " " + logid;
         }
 
@@ -35,7 +35,7 @@ namespace ForensicSearchServer.ForensicSearch
         public void Stop()
         {
             stopwatch.Stop();
-            var  ticks = stopwatch.ElapsedTicks;
+            var ticks = stopwatch.ElapsedTicks;
             // Converts ticks to microseconds using the stopwatch frequency. For example, 25000
             // ticks at a frequency of 10000000 gives 2500 microseconds.
             var microseconds = ticks * 1000000 / Stopwatch.Frequency;
@@ -74,7 +74,7 @@ namespace ForensicSearchServer.ForensicSearch
         {
             // The microsecond total is divided by one million and shown with three decimals, so
             // 2500000 is logged as 2.5 seconds.
-            Log.Debug("Time spent in " + logPrefix + " " + ((double)(timeSpent / 1000000.0)).ToString("N3") + " (seconds)" + string.Format("during last {0} minutes no objects {1}", logFrequenzyMinutes, objectCounter));
+            Log.Debug("Time spent in " + logPrefix + " " + (timeSpent / 1000000.0).ToString("N3") + " (seconds)" + string.Format("during last {0} minutes no objects {1}", logFrequencyMinutes, objectCounter));
             timeSpent = 0;
             objectCounter = 0;
         }

@@ -32,15 +32,11 @@ namespace ForensicSearchServer.ForensicSearch
             {
                 var jpegList = new List<ImageData>();
                 var ctsReadTimeout = new CancellationTokenSource();
-
-                ctsReadTimeout = new CancellationTokenSource();
-                ctsReadTimeout.CancelAfter(120 * 1000);
+                ctsReadTimeout.CancelAfter(ReadTimeoutMilliseconds);
 
                 if (engine.ReportManager.CreateReportQuery(ReportType.VideoThumbnail) is VideoThumbnailQuery query)
                 {
-                    query.QueryTimeout = 100000;
-
-                    int count = 0;
+                    query.QueryTimeout = QueryTimeoutMilliseconds;
 
                     foreach (var item in objectList)
                     {
@@ -48,8 +44,7 @@ namespace ForensicSearchServer.ForensicSearch
                         // The object ID is packed into the range context so each returned row can
                         // be traced back to its object.
                         query.AddTimestampRange(item.CameraId, item.HighlightTime, item.HighlightTime.AddMilliseconds(timeout),
-                            1, 800, Int2Guid(item.ID));
-                        count += 1;
+                            1, ThumbnailWidth, Int2Guid(item.ID));
                     }
 
                     // Wraps the SDK's Begin/End query pair in a task; the query timeout set above
@@ -113,7 +108,7 @@ namespace ForensicSearchServer.ForensicSearch
             }
             catch (Exception ex)
             {
-                Log.Debug("GetSnapshotsAsync " + ex?.ToString());
+                Log.Debug("GetSnapshotsAsync " + ex);
                 return null;
             }
         }
@@ -122,7 +117,7 @@ namespace ForensicSearchServer.ForensicSearch
         /// Returns a JPEG of the area around the object's bounding box, or null when the input is
         /// empty or cannot be decoded.
         /// </summary>
-        private byte[] CropBitmap (byte[] image, VideoObject videoObject)
+        private byte[] CropBitmap(byte[] image, VideoObject videoObject)
         {
             try
             {
@@ -145,7 +140,7 @@ namespace ForensicSearchServer.ForensicSearch
             }
             catch (Exception ex)
             {
-                Log.Debug("exception " + ex?.ToString());
+                Log.Debug("exception " + ex);
                 return null;
             }
         }

@@ -71,7 +71,6 @@ namespace ForensicSearchServer.ForensicSearch
                     // Use a value less than ReadTimeoutMilliseconds to ensure it completes before the read times out
                     query.QueryTimeout = QueryTimeoutMilliseconds;
 
-                    var c = 0;
                     foreach (var i in objectList)
                     {
                         // The range runs from HighlightTime to HighlightTime plus endTime
@@ -79,7 +78,6 @@ namespace ForensicSearchServer.ForensicSearch
                         // each row, which lets the loop below find the object again; for example,
                         // ID 5 becomes 00000005-0000-0000-0000-000000000000.
                         query.AddTimestampRange(i.CameraId, i.HighlightTime, i.HighlightTime.AddMilliseconds(endTime), 1, ThumbnailWidth, Int2Guid(i.ID));
-                        c++;
                     }
 
                     // FromAsync wraps the Begin/End pair so the query can be awaited. The

@@ -28,7 +28,7 @@ namespace ForensicSearchServer.ForensicSearch
         /// Timed around each database write in the match handler; created in StartSearch and
         /// disposed in Dispose.
         /// </summary>
-        MetadaTimeLog metadaTimeWriteDatabaseLog;
+        MetadataTimeLog databaseWriteTimeLog;
         private bool disposedValue;
 
         public void StartSearch(Genetec.Sdk.Engine engine, IDbManager dbManager, Camera camera, 
@@ -43,11 +43,10 @@ namespace ForensicSearchServer.ForensicSearch
 
             // Searches exactly one device, built from this camera's name and GUID.
             var searchParameters = new SearchParameters(new System.Collections.Generic.List<DeviceParameters>() { new DeviceParameters(new Telvonex.OptimizerCommon.Metadata.VideoObjectSearch.Item(camera.Name, camera.Guid), null) }, true, null);
-            metadaTimeWriteDatabaseLog = new MetadaTimeLog(camera.Name, "DATABASE_WRITE");
+            databaseWriteTimeLog = new MetadataTimeLog(camera.Name, "DATABASE_WRITE");
             // Blocking on Result makes StartSearch return only when the search has ended; a search
             // failure surfaces as an AggregateException thrown here.
-            var t = videoObjectSearcher.StartAsync(searchParameters, engine, dbManager, ct);
-            var res = t.Result;
+            _ = videoObjectSearcher.StartAsync(searchParameters, engine, dbManager, ct).Result;
         }
 
         public void Dispose()
@@ -64,7 +63,7 @@ namespace ForensicSearchServer.ForensicSearch
                 if (disposing)
                 {
                     // dispose managed state (managed objects)
-                    metadaTimeWriteDatabaseLog?.Dispose();
+                    databaseWriteTimeLog?.Dispose();
                 }
 
                 disposedValue = true;
@@ -81,7 +80,7 @@ namespace ForensicSearchServer.ForensicSearch
                 return string.Empty;
             }
             
-            // Used both for stored SourceIds and when comparing sources in shouldSkipObject, so
+            // Used both for stored SourceIds and when comparing sources in ShouldSkipObject, so
             // the comparison matches the stored form; "objectanalytics" has 15 characters and
             // passes unchanged.
             return source.Length > 20 ? source.Substring(0, 20) : source;
@@ -93,21 +92,21 @@ namespace ForensicSearchServer.ForensicSearch
             // stop the rest.
             foreach (var item in e.VideoObjects)
             {
-                if (shouldSkipObject(item))
+                if (ShouldSkipObject(item))
                 {
                     continue;
                 }
 
                 if (item.Duration.TotalSeconds >= 1)
                 {
-                    metadaTimeWriteDatabaseLog.Start();
+                    databaseWriteTimeLog.Start();
                     // AddVideoObject reports failure with a negative value; it is only logged and
                     // the loop moves on.
                     if (dbManager.AddVideoObject(CreateVideoObject(item)) < 0)
                     {
                         Log.Debug("Error adding video object to database");
                     }
-                    metadaTimeWriteDatabaseLog.Stop();
+                    databaseWriteTimeLog.Stop();
                 }
             }
         }
@@ -117,7 +116,7 @@ namespace ForensicSearchServer.ForensicSearch
         /// </summary>
         /// <param name="item">The video object to evaluate</param>
         /// <returns>True if the object should be skipped, false otherwise</returns>
-        private bool shouldSkipObject(Telvonex.OptimizerCommon.Metadata.VideoObjectSearch.VideoObject item)
+        private bool ShouldSkipObject(Telvonex.OptimizerCommon.Metadata.VideoObjectSearch.VideoObject item)
         {
             // Skip unclassified objects from scene analysis
             if (item.Id.Source != null && 
@@ -131,20 +130,18 @@ namespace ForensicSearchServer.ForensicSearch
             // Minimum height and width of object
             const double minHeightWidth = 5.0;
             
-            // Scaled by 100, so the 5.0 threshold corresponds to a habitat value of 0.05. The test
-            // below is symmetric, so which dimension each variable holds doesn't change the
-            // result.
-            var height = 100 * item.ObjectTrackingInfo.Habitat.Width;
-            var width = 100 * item.ObjectTrackingInfo.Habitat.Height;
+            // Scaled by 100, so the 5.0 threshold corresponds to a habitat value of 0.05.
+            var width = 100 * item.ObjectTrackingInfo.Habitat.Width;
+            var height = 100 * item.ObjectTrackingInfo.Habitat.Height;
             
             // Both dimensions must be small: a habitat of 0.03 by 0.2 gives 3 and 20, so it is
             // kept.
-            if (height < minHeightWidth && width < minHeightWidth)
+            if (width < minHeightWidth && height < minHeightWidth)
             {
                 return true;
             }
             
-            // Skip objectes shorter than 1 sec
+            // Skip objects shorter than 1 sec
             return item.Duration.TotalSeconds < 1;
         }
 
@@ -178,13 +175,13 @@ namespace ForensicSearchServer.ForensicSearch
             // the color fields at their defaults.
             if (videoObject.MainObjectType == (int)ObjectClassType.Human)
             {
-                if (videoData.TryGetColor(ObjectColor.ClothingUpper, out KnownColor color))
+                if (videoData.TryGetColor(ObjectColor.ClothingUpper, out KnownColor upperColor))
                 {
-                    videoObject.PrimaryColor = (int)color;
+                    videoObject.PrimaryColor = (int)upperColor;
                 }
-                if (videoData.TryGetColor(ObjectColor.ClothingLower, out KnownColor color2))
+                if (videoData.TryGetColor(ObjectColor.ClothingLower, out KnownColor lowerColor))
                 {
-                    videoObject.SecondaryColor = (int)color2;
+                    videoObject.SecondaryColor = (int)lowerColor;
                 }
             }
             else if (videoObject.MainObjectType == (int)ObjectClassType.Vehicle || 
@@ -206,10 +203,10 @@ namespace ForensicSearchServer.ForensicSearch
         {
             // (n-1)/8+1 rounds up to whole bytes: 32 bits give 4 bytes and 33 give 5. An empty
             // array still gives one zero byte, because -1/8 truncates to 0.
-            byte[] rbBytes = new byte[(values.Length - 1) / 8 + 1];
+            byte[] bytes = new byte[(values.Length - 1) / 8 + 1];
             // BitArray.CopyTo puts bit 0 in the least significant bit of byte 0.
-            values.CopyTo(rbBytes, 0);
-            return rbBytes;
+            values.CopyTo(bytes, 0);
+            return bytes;
         }
     }
 }
