@@ -52,8 +52,6 @@ namespace ForensicSearchServer.Modules
             licensePlateSearchReportProcessor = new LicensePlateSearchReportProcessor(dbManager, engine);
         }
 
-        
-
         public async Task OnQueryReceivedAsync(ReportQueryReceivedEventArgs args, PluginConfig pluginConfig)
         {
             try
@@ -79,7 +77,7 @@ namespace ForensicSearchServer.Modules
                         // The custom report id picks the processor, and an id that matches neither
                         // only logs a debug line. The tracked camera count is the count of all
                         // query entities, taken before filtering.
-                        if (customQuery?.CustomReportId == Globals.ForensicSearchReportGuid)
+                        if (customQuery.CustomReportId == Globals.ForensicSearchReportGuid)
                         {
                             TrackerFactory.Instance.TrackEvent("Report Search", "NumberOfCameras", customQuery.QueryEntities.Count);
                             // The lambdas capture args, so the cancellation check and every
@@ -87,7 +85,7 @@ namespace ForensicSearchServer.Modules
                             // source.
                             await forensicSearchReportProcessor.ProcessForensicSearchReportCustomQueryAsync(selectedCameras, customQuery, () => canceledQueryCache.Contains(GetMemoryCacheKeyFor(args.MessageId, args.Query.QueryId)), (resultDataSet, succeeded, queryResultError, queryType) => engine.ReportManager.SendQueryResult(args.MessageId, new ReportQueryResults { QuerySource = args.QuerySource, Results = resultDataSet, ReportQueryType = queryType, Succeeded = succeeded, ResultSource = mpluginGuid, Error = queryResultError }));
                         }
-                        else if (customQuery?.CustomReportId == Globals.LicensePlateSearchReportGuid)
+                        else if (customQuery.CustomReportId == Globals.LicensePlateSearchReportGuid)
                         {
                             TrackerFactory.Instance.TrackEvent("License Plate Report Search", "NumberOfCameras", customQuery.QueryEntities.Count);
                             await licensePlateSearchReportProcessor.ProcessLicencePlateSearchReportCustomQueryAsync(selectedCameras, customQuery, () => canceledQueryCache.Contains(GetMemoryCacheKeyFor(args.MessageId, args.Query.QueryId)), (resultDataSet, succeeded, queryResultError, queryType) => engine.ReportManager.SendQueryResult(args.MessageId, new ReportQueryResults { QuerySource = args.QuerySource, Results = resultDataSet, ReportQueryType = queryType, Succeeded = succeeded, ResultSource = mpluginGuid, Error = queryResultError }));
@@ -104,12 +102,12 @@ namespace ForensicSearchServer.Modules
             }
             catch (Exception ex)
             {
-                Log.Debug("OnQueryReceived exception " + ex?.ToString());
+                Log.Debug("OnQueryReceived exception " + ex);
                 ReportError reportErrorType = ReportError.UknownError;
                 // Only a SqlException with this exact HResult is reported as ConnectionFailure.
                 // Any other exception maps to UknownError, and its message travels with the
                 // failure.
-                if (ex is SqlException sqlException && ex.HResult == -2146232060)
+                if (ex is SqlException && ex.HResult == -2146232060)
                 {
                     reportErrorType = ReportError.ConnectionFailure;
                 }

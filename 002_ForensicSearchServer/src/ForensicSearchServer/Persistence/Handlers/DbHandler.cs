@@ -19,6 +19,8 @@ using ForensicSearchServer.Persistence.Contracts;
 using ForensicSearchServer.Persistence.Models;
 using ForensicSearchCommon.Filters;
 using ForensicSearchServer.Persistence.Helpers;
+using KnownColor = Telvonex.OptimizerCommon.Metadata.VideoObjectSearch.KnownColor;
+using ObjectClassType = Telvonex.OptimizerCommon.Metadata.VideoObjectSearch.ObjectClassType;
 
 namespace ForensicSearchServer.Persistence.Handlers
 {
@@ -184,9 +186,8 @@ namespace ForensicSearchServer.Persistence.Handlers
                 Log.Debug(getVideoObjectSql);
                 // A CommandTimeout of 0 lets the query run without a time limit, so
                 // CancelGetVideoObjectConnection is the way to stop a long search.
-                using (var comm = new SqlCommand(getVideoObjectSql, conn) { CommandTimeout = 0 })
+                using (var command = new SqlCommand(getVideoObjectSql, conn) { CommandTimeout = 0 })
                 {
-                    SqlCommand command = comm;
                     Action cancelCommand = command.Cancel;
                     // The delegate is published before ExecuteReader, so a cancel request that
                     // arrives during the read reaches this command.
@@ -231,14 +232,13 @@ namespace ForensicSearchServer.Persistence.Handlers
                                            BuildCameraSQL("LicensePlateObjectModel", selectedCameras) + ") AND (LicensePlateObjectModel.LicensePlate LIKE @LicensePlate) " +
                                            "ORDER BY HighlightTime DESC;";
                 Log.Debug(getObjSql);
-                using (var comm = new SqlCommand(getObjSql, conn) { CommandTimeout = 0 })
+                using (var command = new SqlCommand(getObjSql, conn) { CommandTimeout = 0 })
                 {
                     // The plate text is passed as a parameter wrapped in % wildcards, so "AB1"
                     // matches any plate that contains AB1. An empty or null plate becomes "%%" and
                     // matches every plate.
-                    comm.Parameters.AddWithValue("@LicensePlate", "%" + licensePlate + "%");
+                    command.Parameters.AddWithValue("@LicensePlate", "%" + licensePlate + "%");
 
-                    SqlCommand command = comm;
                     Action cancelCommand = command.Cancel;
                     cancelLicensePlateDataCommand = cancelCommand;
                     try
@@ -364,30 +364,30 @@ namespace ForensicSearchServer.Persistence.Handlers
             if ((objectType.IsVehicle && !objectType.IsCar && !objectType.IsBus && !objectType.IsTruck && !objectType.IsBike) ||
                 (objectType.IsCar && objectType.IsBus && objectType.IsTruck && objectType.IsBike))
             {
-                condition += AddObjectTypeCondition(2, ref newcondition);
+                condition += AddObjectTypeCondition((int)ObjectClassType.Vehicle, ref newcondition);
             }
 
-            bool known = false;
+            bool allVehicleTypes = false;
             if (objectType.IsVehicle && !objectType.IsCar && !objectType.IsBus && !objectType.IsTruck && !objectType.IsBike)
             {
-                known = true;
+                allVehicleTypes = true;
             }
             
-            if (objectType.IsCar || known)
+            if (objectType.IsCar || allVehicleTypes)
             {
-                condition += AddObjectTypeCondition(5, ref newcondition);
+                condition += AddObjectTypeCondition((int)ObjectClassType.Car, ref newcondition);
             }
-            if (objectType.IsBus || known)
+            if (objectType.IsBus || allVehicleTypes)
             {
-                condition += AddObjectTypeCondition(4, ref newcondition);
+                condition += AddObjectTypeCondition((int)ObjectClassType.Bus, ref newcondition);
             }
-            if (objectType.IsTruck || known)
+            if (objectType.IsTruck || allVehicleTypes)
             {
-                condition += AddObjectTypeCondition(6, ref newcondition);
+                condition += AddObjectTypeCondition((int)ObjectClassType.Truck, ref newcondition);
             }
-            if (objectType.IsBike || known)
+            if (objectType.IsBike || allVehicleTypes)
             {
-                condition += AddObjectTypeCondition(3, ref newcondition);
+                condition += AddObjectTypeCondition((int)ObjectClassType.Bike, ref newcondition);
             }
 
             string colorCondition = ColorSQL(vehicleColor);
@@ -447,35 +447,35 @@ namespace ForensicSearchServer.Persistence.Handlers
             {
                 if (vehicleColor.IsBlack)
                 {
-                    condition += AddColorCondition(2, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Black, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsBlue)
                 {
-                    condition += AddColorCondition(5, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Blue, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsGray)
                 {
-                    condition += AddColorCondition(3, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Gray, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsGreen)
                 {
-                    condition += AddColorCondition(6, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Green, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsRed)
                 {
-                    condition += AddColorCondition(4, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Red, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsWhite)
                 {
-                    condition += AddColorCondition(1, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.White, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsYellow)
                 {
-                    condition += AddColorCondition(7, ref newcondition, secondaryColor);
+                    condition += AddColorCondition((int)KnownColor.Yellow, ref newcondition, secondaryColor);
                 }
                 if (vehicleColor.IsBeige)
                 {
-                    condition += AddColorCondition(8, ref newcondition, secondaryColor);                
+                    condition += AddColorCondition((int)KnownColor.Beige, ref newcondition, secondaryColor);                
                 }
             }
             return condition;
@@ -525,7 +525,7 @@ namespace ForensicSearchServer.Persistence.Handlers
                 string vehicleCondition = AddVehicleObjectTypeCondition(objectType, vehicleColor);
                 if (objectType.IsHuman)
                 {
-                    condition += AddObjectTypeCondition(1, ref newcondition);
+                    condition += AddObjectTypeCondition((int)ObjectClassType.Human, ref newcondition);
                     string humanColorCondition = string.Empty;
                     // Upper-body colour is matched against PrimaryColor and lower-body colour
                     // against SecondaryColor. When both are set they are ANDed; when only one is
@@ -553,11 +553,11 @@ namespace ForensicSearchServer.Persistence.Handlers
                 }
                 if (objectType.IsFace)
                 {
-                    condition += AddObjectTypeCondition(9, ref newcondition);
+                    condition += AddObjectTypeCondition((int)ObjectClassType.Face, ref newcondition);
                 }
                 if (objectType.IsLicensePlate)
                 {
-                    condition += AddObjectTypeCondition(10, ref newcondition);
+                    condition += AddObjectTypeCondition((int)ObjectClassType.LicensePlate, ref newcondition);
                 }
                 if (vehicleCondition != string.Empty && condition != string.Empty)
                 {

@@ -25,9 +25,8 @@ namespace ForensicSearchServer.Persistence.Models
             PropertyInfo[] props = GetType().GetProperties();
             foreach (PropertyInfo prop in props)
             {
-                // The property is looked up again by name on the runtime type. A null value prints
-                // as nothing after the colon.
-                buff.AppendLine(string.Format("{0}:{1}", prop.Name, GetType().GetProperty(prop.Name).GetValue(this)));
+                // A null value prints as nothing after the colon.
+                buff.AppendLine(string.Format("{0}:{1}", prop.Name, prop.GetValue(this)));
             }
             return buff.ToString();
         }
