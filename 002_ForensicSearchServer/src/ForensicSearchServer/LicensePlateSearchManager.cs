@@ -24,7 +24,7 @@ namespace ForensicSearchServer
     using Genetec.Sdk.Queries;
 
     /// <summary>
-    /// Lincense Plate search.
+    /// License Plate search.
     /// </summary>
     public class LicensePlateSearchManager : IDisposable
     {
@@ -34,7 +34,7 @@ namespace ForensicSearchServer
         /// </summary>
         private const string AlpvLostEvent = "ALPV.Lost";
 
-        private readonly Engine myEengine;
+        private readonly Engine myEngine;
         private readonly IDbManager myDbManager;
 
         /// <summary>
@@ -65,12 +65,12 @@ namespace ForensicSearchServer
             myDbManager = dbManager;
             // The engine must be a concrete Engine, because the subscription and the event filter
             // below are made on the cast result.
-            myEengine = engine as Engine;
+            myEngine = engine as Engine;
             configuration = engine.GetEntity(SystemConfiguration.SystemConfigurationGuid) as SystemConfiguration;
-            myEengine.EventReceived += this.OnEngineEventReceived;
+            myEngine.EventReceived += this.OnEngineEventReceived;
             // Restricts the events this engine connection delivers to custom events, the only type
             // the handler processes.
-            myEengine.SetEventFilter(new List<EventType> { EventType.CustomEvent });
+            myEngine.SetEventFilter(new List<EventType> { EventType.CustomEvent });
             Log.Debug("Started OnEngineEventReceived", new object[] { });
         }
 
@@ -151,9 +151,9 @@ namespace ForensicSearchServer
             {
                 if (disposing)
                 {
-                    if (this.myEengine != null)
+                    if (this.myEngine != null)
                     {
-                        this.myEengine.EventReceived -= this.OnEngineEventReceived;
+                        this.myEngine.EventReceived -= this.OnEngineEventReceived;
                     }
                 }
 
@@ -168,7 +168,7 @@ namespace ForensicSearchServer
         /// </summary>
         private Camera GetTelvonexMetadataCamera(Guid cameraGuid)
         {
-            var camera = this.myEengine.GetEntity(cameraGuid) as Camera;
+            var camera = this.myEngine.GetEntity(cameraGuid) as Camera;
 
             if (camera == null)
             {
@@ -177,9 +177,8 @@ namespace ForensicSearchServer
             }
 
             Log.Debug($"GetTelvonexMetadataCamera Camera Guid {cameraGuid} Name {camera.Name}", new object[] { });
-            Guid unitguid = camera.Unit;
 
-            VideoUnit unit = this.myEengine.GetEntity(camera.Unit) as VideoUnit;
+            VideoUnit unit = this.myEngine.GetEntity(camera.Unit) as VideoUnit;
             if (unit == null)
             {
                 Log.Debug($"GetTelvonexMetadataCamera Camera Guid {cameraGuid} unit == null", new object[] { });

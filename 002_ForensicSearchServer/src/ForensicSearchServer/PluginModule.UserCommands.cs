@@ -56,10 +56,10 @@ namespace ForensicSearchServer
                 return "Error";
             }
             // Writes a freshly built config, not the default one, through the transaction manager.
-            var pluginD = new PluginConfig();
+            var newConfig = new PluginConfig();
             Engine.TransactionManager.QueueUpdate(() =>
             {
-                pluginRole.SpecificConfiguration = SerializationHelper.SerializeToString(pluginD);
+                pluginRole.SpecificConfiguration = SerializationHelper.SerializeToString(newConfig);
             });
             return "Success";
 

@@ -25,7 +25,7 @@ namespace ForensicSearchServer
     /// </summary>
     public class SearchManager : IDisposable
     {
-        private readonly Engine myEengine;
+        private readonly Engine myEngine;
         private readonly IDbManager myDbManager;
 
         /// <summary>
@@ -54,11 +54,11 @@ namespace ForensicSearchServer
         {
             Log.Debug("Start SearchManager", new object[] { });
             myDbManager = dbManager;
-            myEengine = engine as Engine;
+            myEngine = engine as Engine;
         }
 
         /// <summary>
-        /// Remove camera  and asynce the search task.
+        /// Remove camera and await the end of its search task.
         /// </summary>
         /// <param name="cameraGuid">camera guid.</param>
         /// <returns>task.</returns>
@@ -97,7 +97,7 @@ namespace ForensicSearchServer
         }
 
         /// <summary>
-        /// Refresh camera list and asynce the search tasks.
+        /// Refresh camera list and start or stop the search tasks.
         /// </summary>
         /// <param name="pluginConfig">plugin settings.</param>
         /// <returns>task.</returns>
@@ -194,7 +194,7 @@ namespace ForensicSearchServer
         /// </summary>
         private Camera GetTelvonexMetadataCamera(Guid cameraGuid)
         {
-            var camera = this.myEengine.GetEntity(cameraGuid) as Camera;
+            var camera = this.myEngine.GetEntity(cameraGuid) as Camera;
 
             if (camera == null)
             {
@@ -203,9 +203,8 @@ namespace ForensicSearchServer
             }
 
             Log.Debug($"GetTelvonexMetadataCamera Camera Guid {cameraGuid} Name {camera.Name}", new object[] { });
-            Guid unitguid = camera.Unit;
 
-            VideoUnit unit = this.myEengine.GetEntity(camera.Unit) as VideoUnit;
+            VideoUnit unit = this.myEngine.GetEntity(camera.Unit) as VideoUnit;
             if (unit == null)
             {
                 Log.Debug($"GetTelvonexMetadataCamera Camera Guid {cameraGuid} unit == null", new object[] { });
@@ -245,7 +244,7 @@ namespace ForensicSearchServer
                 {
                     VideoSearcher videoSearcher = new VideoSearcher();
                     videoSearcher.StartSearch(
-                        this.myEengine,
+                        this.myEngine,
                         this.myDbManager,
                         camera,
                         cts.Token);

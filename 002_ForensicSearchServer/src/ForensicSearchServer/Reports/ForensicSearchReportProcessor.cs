@@ -139,10 +139,10 @@ namespace ForensicSearchServer.Reports
             {
                 // Area filtering is applied after MaximumResultCount was enforced in SQL, so fewer
                 // hits than the maximum may come back.
-                result.RemoveAll(x => (false == maskService.IsInSelection(x.CameraId, x.MotionMask32)));
+                result.RemoveAll(x => !maskService.IsInSelection(x.CameraId, x.MotionMask32));
             }
 
-            Log.Debug($"Report found {result.ToList().Count} rows in database");
+            Log.Debug($"Report found {result.Count} rows in database");
 
             if (includeImages == false)
             {
@@ -361,12 +361,12 @@ namespace ForensicSearchServer.Reports
         /// </summary>
         private string TrackSearch(ForensicSearchReportFilter forensicReportFilter, TimeRange timeRange)
         {
-            string filerString = "{";
-            filerString += GetObjectTypeTrackString(forensicReportFilter);
-            filerString += GetRegionOfInterestTrackString(forensicReportFilter);
-            filerString += "}";
-            TrackerFactory.Instance.TrackEvent("Search", new Dictionary<string, string>(){ { "Filters", filerString } }, new Dictionary<string, double>() { { "TimeRangeDays", timeRange.TimeSpan.TotalDays } });
-            return filerString;
+            string filterString = "{";
+            filterString += GetObjectTypeTrackString(forensicReportFilter);
+            filterString += GetRegionOfInterestTrackString(forensicReportFilter);
+            filterString += "}";
+            TrackerFactory.Instance.TrackEvent("Search", new Dictionary<string, string>(){ { "Filters", filterString } }, new Dictionary<string, double>() { { "TimeRangeDays", timeRange.TimeSpan.TotalDays } });
+            return filterString;
         }
 
         /// <summary>
@@ -397,40 +397,40 @@ namespace ForensicSearchServer.Reports
         private string GetObjectTypeTrackString(ForensicSearchReportFilter forensicReportFilter)
         {
             string objectTypes = "\"ObjectType\":\"";
-            bool isall = true;
+            bool isAll = true;
 
             if (forensicReportFilter.IsHuman)
             {
                 objectTypes += "Human,";
-                isall = false;
+                isAll = false;
             }
             if (forensicReportFilter.IsBus)
             {
                 objectTypes += "Bus,";
-                isall = false;
+                isAll = false;
             }
             if (forensicReportFilter.IsBike)
             {
                 objectTypes += "Bike,";
-                isall = false;
+                isAll = false;
             }
             if (forensicReportFilter.IsCar)
             {
                 objectTypes += "Car,";
-                isall = false;
+                isAll = false;
             }
             if (forensicReportFilter.IsTruck)
             {
                 objectTypes += "Truck,";
-                isall = false;
+                isAll = false;
             }
             if (forensicReportFilter.IsVehicle)
             {
                 objectTypes += "Vehicle,";
-                isall = false;
+                isAll = false;
             }
             // No type flag set is reported as "All"; face and licence plate flags are not tracked.
-            if (isall)
+            if (isAll)
             {
                 objectTypes += "All";
             }

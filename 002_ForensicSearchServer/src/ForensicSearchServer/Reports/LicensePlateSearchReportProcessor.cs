@@ -62,7 +62,7 @@ namespace ForensicSearchServer.Reports
             }
 
             // get filter
-            bool? IncludeImages = true;
+            bool? includeImages = true;
             string licensePlateFilter = string.Empty;
             if (query.FilterData != null)
             {
@@ -70,11 +70,7 @@ namespace ForensicSearchServer.Reports
                 licensePlateFilter = filter.LicensePlate;
                 // A filter with IncludeImages left null still counts as including images, as the
                 // GetValueOrDefault(true) check below shows.
-                IncludeImages = filter.IncludeImages;
-            }
-            else
-            {
-                var filter = new LicensePlateSearchReportFilter();
+                includeImages = filter.IncludeImages;
             }
 
             DateTime start = TimeRangeUtils.StartTime(query.TimeRange.DateTime);
@@ -97,8 +93,8 @@ namespace ForensicSearchServer.Reports
                 keepAliveTimer.Dispose();
             }
 
-            Log.Debug($"Report found {objects.Count()} rows in database");
-            if (!IncludeImages.GetValueOrDefault(true))
+            Log.Debug($"Report found {objects.Count} rows in database");
+            if (!includeImages.GetValueOrDefault(true))
             {
                 ReportProcessorUtils.SendResultsWithoutImages(objects, isQueryCancelled, sendQueryResultBatch, AddColumns, CreateRow);
             }

@@ -33,6 +33,6 @@ namespace ForensicSearchServer.Reports.SelectionMask
         /// </summary>
         /// <param name="camera">Camera id</param>
         /// <returns>string of selected by user</returns>
-        string SelecionToString(Guid camera);
+        string SelectionToString(Guid camera);
     }
 }

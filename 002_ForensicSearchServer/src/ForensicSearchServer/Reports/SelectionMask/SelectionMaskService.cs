@@ -23,7 +23,7 @@ namespace ForensicSearchServer.Reports.SelectionMask
             if (selectionRectangleList != null)
             {
                 // Drops rectangles for cameras not in the search; this changes the caller's list.
-                selectionRectangleList.RemoveAll(x => (false == cameras.Contains(x.Camera)));
+                selectionRectangleList.RemoveAll(x => !cameras.Contains(x.Camera));
 
                 foreach (var rectangle in selectionRectangleList)
                 {
@@ -50,7 +50,7 @@ namespace ForensicSearchServer.Reports.SelectionMask
             }
         }
 
-        public string SelecionToString(Guid camera)
+        public string SelectionToString(Guid camera)
         {
             SelectionMaskData selectionMaskData = selectionDataList.FirstOrDefault(i => i.Camera == camera);
             if (selectionMaskData != null)
@@ -116,9 +116,8 @@ namespace ForensicSearchServer.Reports.SelectionMask
             {
                 for (int x = rectangle.MaskX; x < rectangle.MaskX + rectangle.MaskWidth; x++)
                 {
-                    // Row-major index; maskHeight is used as row length, which works because the
-                    // mask is square. Example: x 3, y 2 gives 67.
-                    int index = maskHeight * y + x;
+                    // Row-major index. Example: x 3, y 2 gives 67.
+                    int index = maskWidth * y + x;
                     mask.Set(index, true);
                 }
             }

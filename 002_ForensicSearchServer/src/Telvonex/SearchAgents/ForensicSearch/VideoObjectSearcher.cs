@@ -121,7 +121,7 @@ namespace Telvonex.SearchAgents.ForensicSearch
     /// </summary>
     internal class VideoObjectSearcher
     {
-        private const double TravelDirectionTreshold = 0.1;
+        private const double TravelDirectionThreshold = 0.1;
         private SearchParameters searchParameters;
 
         public event EventHandler<VideoObjectsFoundEventArgs> OnMatch;
@@ -139,7 +139,7 @@ namespace Telvonex.SearchAgents.ForensicSearch
         /// The cache survives between calls only while device parameters and sort order stay equal.
         /// Any change discards it.
         /// </summary>
-        public async Task<SearchReport> StartAsync(SearchParameters searchParameters, Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct)
+        public async Task<SearchReport> StartAsync(SearchParameters searchParameters, Engine engine, IDbManager dbManager, CancellationToken ct)
         {
             if (!IsParametersEqual(this.searchParameters, searchParameters))
             {
@@ -170,7 +170,7 @@ namespace Telvonex.SearchAgents.ForensicSearch
                     searchParameters.AscendingOrder,
                     searchParameters.Cookie);
                 remainingDevices.Add(new DeviceParameters(deviceParameter.Device, deviceParameter.TimeRanges));
-                tasks.Add(videoObjectSource.StartAsync(singleDeviceParameters, m_sdkEngine, dbManager, ct));
+                tasks.Add(videoObjectSource.StartAsync(singleDeviceParameters, engine, dbManager, ct));
             }
 
             // Completes when every device reader finishes. If any reader faults or is cancelled,

@@ -19,10 +19,10 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
         /// Starts reading the sources specified by searchParameters.
         /// </summary>
         /// <param name="searchParameters">Defines from which sources to retrieve metadata.</param>
-        /// <param name="m_sdkEngine">Genetec SDK engine.</param>
+        /// <param name="engine">Genetec SDK engine.</param>
         /// <param name="dbManager">Database manager.</param>
         /// <param name="ct">Cancellation token.</param>
         /// <returns>The ranges that have been covered during the search.</returns>
-        Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, Genetec.Sdk.Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct = default);
+        Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, Genetec.Sdk.Engine engine, IDbManager dbManager, CancellationToken ct = default);
     }
 }

@@ -18,7 +18,7 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
 
         public event EventHandler<MetadataEventArgs> OnMetadata;
 
-        public async Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct = default)
+        public async Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, Engine engine, IDbManager dbManager, CancellationToken ct = default)
         {
             var searchedRanges = new SearchedRangeCollection();
             var lastReadTimes = searchParameters.DeviceParameters.ToDictionary(d => d.DeviceId, d => dbManager.InitCameraData(d.Device.Guid));
@@ -28,7 +28,7 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
                 {
                     Guid cameraGuid = deviceParameters.Device.Guid;
                     DateTime lastRead = lastReadTimes[deviceParameters.DeviceId];
-                    if (!(m_sdkEngine.GetEntity(cameraGuid) is Camera camera))
+                    if (!(engine.GetEntity(cameraGuid) is Camera camera))
                     {
                         continue;
                     }

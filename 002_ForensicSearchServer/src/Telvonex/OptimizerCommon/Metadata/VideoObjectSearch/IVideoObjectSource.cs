@@ -19,10 +19,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
         /// Starts the search.
         /// </summary>
         /// <param name="searchParameters">Defines from which sources to retrieve metadata.</param>
-        /// <param name="m_sdkEngine">Genetec SDK engine.</param>
+        /// <param name="engine">Genetec SDK engine.</param>
         /// <param name="dbManager">Database manager.</param>
         /// <param name="ct">Cancellation token.</param>
         /// <returns>A report with data about what has been covered during the search.</returns>
-        Task<SearchReport> StartAsync(SearchParameters searchParameters, Genetec.Sdk.Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct = default);
+        Task<SearchReport> StartAsync(SearchParameters searchParameters, Genetec.Sdk.Engine engine, IDbManager dbManager, CancellationToken ct = default);
     }
 }

@@ -40,7 +40,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             this.metadataParser.OnSimpleEvent += MetadataParser_OnSimpleEvent;
         }
 
-        public async Task<SearchReport> StartAsync(SearchParameters searchParameters, Engine m_sdkEngine, IDbManager dbManager, CancellationToken ct = default(CancellationToken))
+        public async Task<SearchReport> StartAsync(SearchParameters searchParameters, Engine engine, IDbManager dbManager, CancellationToken ct = default(CancellationToken))
         {
             // All per-search state is reset here, because one reader is reused for several
             // searches. Because metadataContents, dataRanges and searchReport are indexed by
@@ -53,7 +53,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
             // The metadata events fire during this await and fill dataRanges and the cache.
             // Objects still in the cache when it returns are not reported by this method.
-            Telvonex.OptimizerCommon.Metadata.Source.SearchedRangeCollection searchedRanges = await metadataReader.StartAsync(searchParameters, m_sdkEngine, dbManager, ct);
+            SearchedRangeCollection searchedRanges = await metadataReader.StartAsync(searchParameters, engine, dbManager, ct);
 
             // Add search and data ranges to the search report.
             foreach (KeyValuePair<DeviceId, TimeRangeCollection> kvp in searchedRanges)
@@ -197,7 +197,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             var classTypeCollection = new TypeCollection<ClassType>();
             var objectTypeCollection = new TypeCollection<ObjectType>();
             var vehicleTypeCollection = new TypeCollection<VehicleType>();
-            var objecrColorCollection = new TypeCollection<KnownColor>();
+            var objectColorCollection = new TypeCollection<KnownColor>();
             var topsColorCollection = new TypeCollection<KnownColor>();
             var bottomsColorCollection = new TypeCollection<KnownColor>();
 
@@ -251,7 +251,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                 }
 
                 // Extract the colors.
-                TryAddAnalyticsColorToKnownColorCollection(objecrColorCollection, frameObject.Appearance?.Color);
+                TryAddAnalyticsColorToKnownColorCollection(objectColorCollection, frameObject.Appearance?.Color);
                 TryAddAnalyticsColorToKnownColorCollection(topsColorCollection, frameObject.Appearance?.HumanBody?.Clothing?.Tops?.Color);
                 TryAddAnalyticsColorToKnownColorCollection(bottomsColorCollection, frameObject.Appearance?.HumanBody?.Clothing?.Bottoms?.Color);
 
@@ -330,10 +330,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             // A single whole-object colour takes priority over clothing colours. When clothing is
             // used, the list always holds the tops colour and then the bottoms colour, and either
             // of these may be Unknown.
-            if (objecrColorCollection.Any(c => c != KnownColor.Unknown))
+            if (objectColorCollection.Any(c => c != KnownColor.Unknown))
             {
                 objectAttributes |= ObjectAttribute.Color;
-                colors = new List<ColorDescriptor>() { new ColorDescriptor(new SafeEnum<KnownColor>(objecrColorCollection.GetBestGuess())) };
+                colors = new List<ColorDescriptor>() { new ColorDescriptor(new SafeEnum<KnownColor>(objectColorCollection.GetBestGuess())) };
             }
             else if (topsColorCollection.Any(c => c != KnownColor.Unknown) || bottomsColorCollection.Any(c => c != KnownColor.Unknown))
             {
@@ -359,10 +359,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
         {
             // Only the first colour cluster is used, and each observation counts with a weight of
             // 1.
-            var subtitutedColor = colorDescriptor?.ColorClusters?.FirstOrDefault()?.Color;
-            if (subtitutedColor != null)
+            var clusterColor = colorDescriptor?.ColorClusters?.FirstOrDefault()?.Color;
+            if (clusterColor != null)
             {
-                colorCollection.Add(GetKnownColor(subtitutedColor), 1);
+                colorCollection.Add(GetKnownColor(clusterColor), 1);
                 return true;
             }
             return false;
@@ -371,7 +371,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
         private ObjectClassType GetObjectClassTypeFromClassTypeCollection(TypeCollection<ClassType> classTypeCollection)
         {
-            // the type with the greatest accumulated likelihoode is the best guess
+            // the type with the greatest accumulated likelihood is the best guess
             var bestClass = classTypeCollection.GetBestGuess();
 
             switch (bestClass)
@@ -392,10 +392,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             }
         }
 
-        private ObjectClassType GetObjectClassTypeFromObjectTypeCollection(TypeCollection<ObjectType> objecTypeCollection)
+        private ObjectClassType GetObjectClassTypeFromObjectTypeCollection(TypeCollection<ObjectType> objectTypeCollection)
         {
-            // the type with the greatest accumulated likelihoode is the best guess
-            var bestType = objecTypeCollection.GetBestGuess();
+            // the type with the greatest accumulated likelihood is the best guess
+            var bestType = objectTypeCollection.GetBestGuess();
 
             switch (bestType)
             {
@@ -419,7 +419,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
         private ObjectClassType GetObjectClassTypeFromVehicleTypeCollection(TypeCollection<VehicleType> vehicleTypeCollection)
         {
-            // the type with the greatest accumulated likelihoode is the best guess
+            // the type with the greatest accumulated likelihood is the best guess
             var bestType = vehicleTypeCollection.GetBestGuess();
 
             switch (bestType)
