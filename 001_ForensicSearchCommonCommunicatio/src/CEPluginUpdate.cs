@@ -3,7 +3,7 @@ using System;
 namespace ForensicSearchCommon.Communication
 {
     /// <summary>
-    /// Serializable lets instances cross process or domain boundaries by serialization.
+    /// Status update that the server role sends to its clients in its custom event.
     /// </summary>
     [Serializable]
     public class CEPluginUpdate
