@@ -23,8 +23,8 @@ namespace UpgradeTasks
                 using var key = Registry.LocalMachine.OpenSubKey(path);
                 if (key != null)
                 {
-                    var subKeyNames2 = key.GetSubKeyNames();
-                    foreach (var subPath in subKeyNames2)
+                    var subKeyNames = key.GetSubKeyNames();
+                    foreach (var subPath in subKeyNames)
                     {
                         // Only subkeys named like versions, such as "5.10", are considered.
                         // Version compares numerically, so 5.10 is later than 5.9.
@@ -32,7 +32,6 @@ namespace UpgradeTasks
                         var isVersionSubdir = regex.IsMatch(subPath);
                         if (isVersionSubdir)
                         {
-                            new RegistryService(path + subPath);
                             var configFilePath = GetConfigFile(path + subPath);
                             if (configFilePath != string.Empty)
                             {
@@ -65,12 +64,12 @@ namespace UpgradeTasks
             // This needs an AutoFlushBuffer=" attribute. Without one, IndexOf returns -1 and
             // Substring throws. Every exact copy of the first value is replaced, for example
             // AutoFlushBuffer="1" becomes AutoFlushBuffer="0".
-            var tmpPart1 = configFileText.Substring(configFileText.IndexOf("AutoFlushBuffer=\""));
+            var fromAttribute = configFileText.Substring(configFileText.IndexOf("AutoFlushBuffer=\""));
             // This is the index of the quote that closes the attribute value.
-            var indexOfSecondColon = tmpPart1.IndexOf('\"', tmpPart1.IndexOf('\"') + 1);
-            var toReplaceWith = tmpPart1.Substring(0, indexOfSecondColon + 1);
-            Log.Debug("Replace " + toReplaceWith + " in config file");
-            configFileText = configFileText.Replace(toReplaceWith, @"AutoFlushBuffer=""0""");
+            var indexOfClosingQuote = fromAttribute.IndexOf('\"', fromAttribute.IndexOf('\"') + 1);
+            var oldAttribute = fromAttribute.Substring(0, indexOfClosingQuote + 1);
+            Log.Debug("Replace " + oldAttribute + " in config file");
+            configFileText = configFileText.Replace(oldAttribute, @"AutoFlushBuffer=""0""");
             File.WriteAllText(configFile, configFileText);
             Log.Debug("Genetec Config File Updated");
         }
