@@ -20,6 +20,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using ForensicSearchCommon.Filters;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Brush = System.Windows.Media.Brush;
@@ -41,6 +42,8 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
         private IForensicSearchClientService objectService;
         private int noOfRegionSelectedCameras;
 
+        private ForensicSearchReportFilterViewModel ViewModel => (ForensicSearchReportFilterViewModel)this.DataContext;
+
         public ForensicSearchReportFilterView(ForensicSearchReportFilterViewModel forensicSearchFilterViewModel, Workspace workspace)
         {
             Log.Debug(nameof(ForensicSearchReportFilterView), Array.Empty<object>());
@@ -51,22 +54,22 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             DataContext = forensicSearchFilterViewModel;
             // Fresh filters start with an empty region list. Regions that already exist are kept,
             // and their count is set later in UpdateConfiguredCameras.
-            if (((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas == null) {
-                ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = new List<ForensicSearchCommon.Filters.SelectionRectangle>();
-                ((ForensicSearchReportFilterViewModel)this.DataContext).ClearAllButtonText = "Clear All (0)";
-                NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select(o => o.Camera).Distinct().ToList().Count;
+            if (ViewModel.CameraSelectionAreas == null) {
+                ViewModel.CameraSelectionAreas = new List<SelectionRectangle>();
+                ViewModel.ClearAllButtonText = "Clear All (0)";
+                NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
             }
-            if (((ForensicSearchReportFilterViewModel)this.DataContext).VehicleColor == null) {
-                ((ForensicSearchReportFilterViewModel)this.DataContext).VehicleColor = new ForensicSearchCommon.Filters.ObjectColor();
-                ((ForensicSearchReportFilterViewModel)this.DataContext).VehicleColor = ((ForensicSearchReportFilterViewModel)this.DataContext).VehicleColor;
+            if (ViewModel.VehicleColor == null) {
+                ViewModel.VehicleColor = new ObjectColor();
+                ViewModel.VehicleColor = ViewModel.VehicleColor;
             }
-            if (((ForensicSearchReportFilterViewModel)this.DataContext).UpperBodyColor == null) {
-                ((ForensicSearchReportFilterViewModel)this.DataContext).UpperBodyColor = new ForensicSearchCommon.Filters.ObjectColor();
-                ((ForensicSearchReportFilterViewModel)this.DataContext).UpperBodyColor = ((ForensicSearchReportFilterViewModel)this.DataContext).UpperBodyColor;
+            if (ViewModel.UpperBodyColor == null) {
+                ViewModel.UpperBodyColor = new ObjectColor();
+                ViewModel.UpperBodyColor = ViewModel.UpperBodyColor;
             }
-            if (((ForensicSearchReportFilterViewModel)this.DataContext).LowerBodyColor == null) {
-                ((ForensicSearchReportFilterViewModel)this.DataContext).LowerBodyColor = new ForensicSearchCommon.Filters.ObjectColor();
-                ((ForensicSearchReportFilterViewModel)this.DataContext).LowerBodyColor = ((ForensicSearchReportFilterViewModel)this.DataContext).LowerBodyColor;
+            if (ViewModel.LowerBodyColor == null) {
+                ViewModel.LowerBodyColor = new ObjectColor();
+                ViewModel.LowerBodyColor = ViewModel.LowerBodyColor;
             }
             this.myEngine = workspace.Sdk;
             forensicSearchFilterViewModel.ComboBoxCameras = new System.Collections.ObjectModel.ObservableCollection<ComboBoxItem>();
@@ -89,8 +92,8 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             set
             {
                 this.noOfRegionSelectedCameras = value;
-                ((ForensicSearchReportFilterViewModel)this.DataContext).ClearAllButtonText = string.Format("Clear All ({0})", (object)this.NoOfRegionSelectedCameras);
-                ((ForensicSearchReportFilterViewModel)this.DataContext).RegionGroupBoxText = string.Format("Region of interest   ({0} cameras selected)", (object)this.NoOfRegionSelectedCameras);
+                ViewModel.ClearAllButtonText = string.Format("Clear All ({0})", this.NoOfRegionSelectedCameras);
+                ViewModel.RegionGroupBoxText = string.Format("Region of interest   ({0} cameras selected)", this.NoOfRegionSelectedCameras);
             }
         }
 
@@ -101,17 +104,17 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
         /// </summary>
         private void ObjectService_ConfigChanged(object sender, ConfigEventArgs e)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 // ToList takes a copy, so items can be removed from the collection while it is
                 // being looped over.
-                foreach (ComboBoxItem comboBoxItem in ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.ToList<ComboBoxItem>())
+                foreach (ComboBoxItem comboBoxItem in ViewModel.ComboBoxCameras.ToList())
                 {
                     if (!e.NewPluginConfig.CameraList.Contains((Guid)comboBoxItem.Tag))
-                        ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Remove(comboBoxItem);
+                        ViewModel.ComboBoxCameras.Remove(comboBoxItem);
                 }
                 this.UpdateConfiguredCameras(e.NewPluginConfig.CameraList);
-            }));
+            });
         }
 
         private void UpdateConfiguredCameras(List<Guid> cameraList)
@@ -122,22 +125,22 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             foreach (Guid cameraGuid in cameraList)
             {
                 Camera entity = this.myEngine.GetEntity(cameraGuid) as Camera;
-                if (entity != null && !((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Any<ComboBoxItem>((Func<ComboBoxItem, bool>)(i => (Guid)i.Tag == cameraGuid)))
-                    ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Add(new ComboBoxItem()
+                if (entity != null && !ViewModel.ComboBoxCameras.Any(i => (Guid)i.Tag == cameraGuid))
+                    ViewModel.ComboBoxCameras.Add(new ComboBoxItem()
                     {
-                        Content = (object)((Entity)entity).Name,
-                        Tag = (object)((Entity)entity).Guid
+                        Content = entity.Name,
+                        Tag = entity.Guid
                     });
             }
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.RemoveAll((Predicate<ForensicSearchCommon.Filters.SelectionRectangle>)(x => !this.objectService.GetConfiguredCameras().Contains(x.Camera)));
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas;
-            this.NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select<ForensicSearchCommon.Filters.SelectionRectangle, Guid>((Func<ForensicSearchCommon.Filters.SelectionRectangle, Guid>)(o => o.Camera)).Distinct<Guid>().ToList<Guid>().Count;
+            ViewModel.CameraSelectionAreas.RemoveAll(x => !this.objectService.GetConfiguredCameras().Contains(x.Camera));
+            ViewModel.CameraSelectionAreas = ViewModel.CameraSelectionAreas;
+            this.NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
             Log.Debug("UpdateConfiguredCameras finished", Array.Empty<object>());
         }
 
         private void CanvasDraw_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.selectionStartPoint = Mouse.GetPosition((IInputElement)this.drawImage);
+            this.selectionStartPoint = Mouse.GetPosition(this.drawImage);
             this.selectionLastPoint = this.selectionStartPoint;
             // This creates a 1x1 rectangle at the click point. MouseMove then resizes that same
             // instance, which is held in selectionRectangle until MouseUp.
@@ -152,38 +155,38 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
 
         private void CanvasDraw_MouseMove(object sender, MouseEventArgs e)
         {
-            this.selectionLastPoint = Mouse.GetPosition((IInputElement)this.drawImage);
+            this.selectionLastPoint = Mouse.GetPosition(this.drawImage);
             if (this.selectionLastPoint.X < 0.0)
                 this.selectionLastPoint.X = 0.0;
             if (this.selectionLastPoint.Y < 0.0)
                 this.selectionLastPoint.Y = 0.0;
             // While dragging, the end point is kept inside the image bounds from the view model.
             // The start point is not clamped, because it always comes from a click on the canvas.
-            if (this.selectionLastPoint.X > (double)((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageWidth)
-                this.selectionLastPoint.X = (double)((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageWidth;
-            if (this.selectionLastPoint.Y > (double)((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageHeight)
-                this.selectionLastPoint.Y = (double)((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageHeight;
+            if (this.selectionLastPoint.X > ViewModel.MaxImageWidth)
+                this.selectionLastPoint.X = ViewModel.MaxImageWidth;
+            if (this.selectionLastPoint.Y > ViewModel.MaxImageHeight)
+                this.selectionLastPoint.Y = ViewModel.MaxImageHeight;
             // Abs and Min let the drag go in any direction. The rectangle is anchored at the
             // smaller corner and sized by the distance between the two points.
             this.selectionRectangle.Width = Math.Abs(this.selectionLastPoint.X - this.selectionStartPoint.X);
             this.selectionRectangle.Height = Math.Abs(this.selectionLastPoint.Y - this.selectionStartPoint.Y);
-            Canvas.SetLeft((UIElement)this.selectionRectangle, Math.Min(this.selectionLastPoint.X, this.selectionStartPoint.X));
-            Canvas.SetTop((UIElement)this.selectionRectangle, Math.Min(this.selectionLastPoint.Y, this.selectionStartPoint.Y));
+            Canvas.SetLeft(this.selectionRectangle, Math.Min(this.selectionLastPoint.X, this.selectionStartPoint.X));
+            Canvas.SetTop(this.selectionRectangle, Math.Min(this.selectionLastPoint.Y, this.selectionStartPoint.Y));
         }
 
         private void DrawRectangle(double x, double y, int width, int height)
         {
             this.selectionRectangle = new Rectangle();
             SolidColorBrush solidColorBrush = new SolidColorBrush();
-            solidColorBrush.Color = System.Windows.Media.Color.FromArgb((byte)150, (byte)250, (byte)128, (byte)114);
-            this.selectionRectangle.Fill = (Brush)solidColorBrush;
-            this.selectionRectangle.Width = (double)width;
-            this.selectionRectangle.Height = (double)height;
+            solidColorBrush.Color = System.Windows.Media.Color.FromArgb(150, 250, 128, 114);
+            this.selectionRectangle.Fill = solidColorBrush;
+            this.selectionRectangle.Width = width;
+            this.selectionRectangle.Height = height;
             this.selectionRectangle.StrokeThickness = 1.0;
             this.selectionRectangle.Cursor = System.Windows.Input.Cursors.Cross;
-            this.drawImage.Children.Add((UIElement)this.selectionRectangle);
-            Canvas.SetLeft((UIElement)this.selectionRectangle, x);
-            Canvas.SetTop((UIElement)this.selectionRectangle, y);
+            this.drawImage.Children.Add(this.selectionRectangle);
+            Canvas.SetLeft(this.selectionRectangle, x);
+            Canvas.SetTop(this.selectionRectangle, y);
         }
 
         private void CanvasDraw_MouseUp(object sender, MouseButtonEventArgs e)
@@ -211,15 +214,15 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             // 10.
             int width = (int)Math.Abs(this.selectionLastPoint.X - this.selectionStartPoint.X) + 1;
             int height = (int)Math.Abs(this.selectionLastPoint.Y - this.selectionStartPoint.Y) + 1;
-            List<ForensicSearchCommon.Filters.SelectionRectangle> areas = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas;
+            List<SelectionRectangle> areas = ViewModel.CameraSelectionAreas;
             // Each drawn region is stored with the current image size, so it can be mapped back
             // onto an image of another size. The width and height are at least 1, and a plain
             // click is stored as a 1x1 region.
-            areas.Add(new ForensicSearchCommon.Filters.SelectionRectangle(this.selectedCameraGuid, startX, startY, width, height, ((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageWidth, ((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageHeight));
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = areas;
+            areas.Add(new SelectionRectangle(this.selectedCameraGuid, startX, startY, width, height, ViewModel.MaxImageWidth, ViewModel.MaxImageHeight));
+            ViewModel.CameraSelectionAreas = areas;
             // The counter shows distinct cameras, not regions. Three regions on one camera count
             // as 1.
-            this.NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select<ForensicSearchCommon.Filters.SelectionRectangle, Guid>((Func<ForensicSearchCommon.Filters.SelectionRectangle, Guid>)(o => o.Camera)).Distinct<Guid>().ToList<Guid>().Count;
+            this.NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
             this.selectionRectangle = null;
         }
 
@@ -229,24 +232,24 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             // rectangles and keeps the image.
             if (this.drawImage.Children.Count > 1)
                 this.drawImage.Children.RemoveRange(1, this.drawImage.Children.Count - 1);
-            List<ForensicSearchCommon.Filters.SelectionRectangle> cameraSelectionAreas = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas;
+            List<SelectionRectangle> cameraSelectionAreas = ViewModel.CameraSelectionAreas;
             // Only the regions of the selected camera are removed. Regions of other cameras stay
             // in place.
-            cameraSelectionAreas.RemoveAll((Predicate<ForensicSearchCommon.Filters.SelectionRectangle>)(i => i.Camera == this.selectedCameraGuid));
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = cameraSelectionAreas;
-            this.NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select<ForensicSearchCommon.Filters.SelectionRectangle, Guid>((Func<ForensicSearchCommon.Filters.SelectionRectangle, Guid>)(o => o.Camera)).Distinct<Guid>().ToList<Guid>().Count;
+            cameraSelectionAreas.RemoveAll(i => i.Camera == this.selectedCameraGuid);
+            ViewModel.CameraSelectionAreas = cameraSelectionAreas;
+            this.NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
         }
 
         private void ClearAllButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.drawImage.Children.Count > 1)
                 this.drawImage.Children.RemoveRange(1, this.drawImage.Children.Count - 1);
-            List<ForensicSearchCommon.Filters.SelectionRectangle> cameraSelectionAreas = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas;
+            List<SelectionRectangle> cameraSelectionAreas = ViewModel.CameraSelectionAreas;
             // The same list instance is cleared and then assigned back. Assigning it back is what
             // passes the change on to the view model.
             cameraSelectionAreas.Clear();
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = cameraSelectionAreas;
-            this.NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select<ForensicSearchCommon.Filters.SelectionRectangle, Guid>((Func<ForensicSearchCommon.Filters.SelectionRectangle, Guid>)(o => o.Camera)).Distinct<Guid>().ToList<Guid>().Count;
+            ViewModel.CameraSelectionAreas = cameraSelectionAreas;
+            this.NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
         }
 
         /// <summary>
@@ -260,34 +263,31 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             try
             {
                 CancellationTokenSource timeoutToken = new CancellationTokenSource();
-                timeoutToken = new CancellationTokenSource();
                 timeoutToken.CancelAfter(120000);
-                VideoThumbnailQuery videoThumbnailReport = engine.ReportManager.CreateReportQuery(ReportType.VideoThumbnail) as VideoThumbnailQuery;
-                if (videoThumbnailReport != null)
+                VideoThumbnailQuery videoThumbnailQuery = engine.ReportManager.CreateReportQuery(ReportType.VideoThumbnail) as VideoThumbnailQuery;
+                if (videoThumbnailQuery != null)
                 {
-                    ((Genetec.Sdk.Queries.ReportQuery)videoThumbnailReport).QueryTimeout = 100000;
-                    VideoThumbnailQuery videoThumbnailQuery = videoThumbnailReport;
-                    Guid cameraId = cameraGuid;
+                    videoThumbnailQuery.QueryTimeout = 100000;
                     DateTime utcNow = DateTime.Now;
                     utcNow = utcNow.ToUniversalTime();
-                    DateTime from = utcNow.AddSeconds((double)-timeoutSeconds);
+                    DateTime from = utcNow.AddSeconds(-timeoutSeconds);
                     utcNow = DateTime.Now;
                     // The time range ends at the current UTC time. The arguments 1 and 800 are
                     // passed to the SDK query as given.
-                    videoThumbnailQuery.AddTimestampRange(cameraId, from, utcNow.ToUniversalTime(), 1, 800, Guid.NewGuid());
+                    videoThumbnailQuery.AddTimestampRange(cameraGuid, from, utcNow.ToUniversalTime(), 1, 800, Guid.NewGuid());
                     // The Begin/End query pair of the SDK is wrapped as a Task so that it can be
                     // awaited.
-                    QueryCompletedEventArgs queryCompletedEventArgs = await Task.Factory.FromAsync<QueryCompletedEventArgs>(((Genetec.Sdk.Queries.ReportQuery)videoThumbnailReport).BeginQuery((AsyncCallback)null, (object)null), (Func<IAsyncResult, QueryCompletedEventArgs>)(asyncResult => ((Genetec.Sdk.Queries.ReportQuery)videoThumbnailReport).EndQuery(asyncResult)));
+                    QueryCompletedEventArgs queryCompletedEventArgs = await Task.Factory.FromAsync(videoThumbnailQuery.BeginQuery(null, null), videoThumbnailQuery.EndQuery);
                     if (!cts.Token.IsCancellationRequested && queryCompletedEventArgs != null && queryCompletedEventArgs.Success)
                     {
-                        foreach (object row in queryCompletedEventArgs.Data.Rows)
+                        foreach (DataRow row in queryCompletedEventArgs.Data.Rows)
                         {
-                            byte[] bytes = ((DataRow)row)["Thumbnail"] as byte[];
+                            byte[] bytes = row["Thumbnail"] as byte[];
                             if (bytes != null && bytes.Length != 0)
                             {
                                 using (MemoryStream memoryStream = new MemoryStream(bytes))
                                 {
-                                    using Bitmap bitmap = new Bitmap((Stream)memoryStream);
+                                    using Bitmap bitmap = new Bitmap(memoryStream);
                                     Directory.CreateDirectory(ForensicSearchCommon.Globals.ApplicationUserDataFolder + this.thumbnailFolderName);
                                     // The old cache file is deleted first, and the new image is
                                     // then saved as JPEG under the same name.
@@ -302,15 +302,15 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
                 }
                 else if (timeoutToken.IsCancellationRequested)
                     Log.Debug("Image query timed out, retry later", Array.Empty<object>());
-                return (byte[])null;
+                return null;
             }
             catch (Exception ex)
             {
                 // On any exception the cached image, or the empty placeholder, is shown. Callers
                 // also call ShowImage through their continuation.
                 this.ShowImage(cameraGuid);
-                Log.Debug("GetSnapshotsAsync " + (ex == null ? (string)null : ex.ToString()), Array.Empty<object>());
-                return (byte[])null;
+                Log.Debug("GetSnapshotsAsync " + ex);
+                return null;
             }
         }
 
@@ -353,11 +353,11 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
                     this.drawImage.Children.RemoveRange(1, this.drawImage.Children.Count - 1);
                 // When the selected item is removed the index can become -1. It falls back to the
                 // first camera, and the method returns if the list is empty.
-                if (((ForensicSearchReportFilterViewModel)this.DataContext).CameraGuidsSelectedIndex == -1)
-                    ((ForensicSearchReportFilterViewModel)this.DataContext).CameraGuidsSelectedIndex = 0;
-                if (((ForensicSearchReportFilterViewModel)this.DataContext).CameraGuidsSelectedIndex >= ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras.Count)
+                if (ViewModel.CameraGuidsSelectedIndex == -1)
+                    ViewModel.CameraGuidsSelectedIndex = 0;
+                if (ViewModel.CameraGuidsSelectedIndex >= ViewModel.ComboBoxCameras.Count)
                     return;
-                ComboBoxItem comboBoxItem = ((ForensicSearchReportFilterViewModel)this.DataContext).ComboBoxCameras[((ForensicSearchReportFilterViewModel)this.DataContext).CameraGuidsSelectedIndex];
+                ComboBoxItem comboBoxItem = ViewModel.ComboBoxCameras[ViewModel.CameraGuidsSelectedIndex];
                 if (comboBoxItem == null)
                     return;
                 this.selectedCameraGuid = (Guid)comboBoxItem.Tag;
@@ -373,15 +373,15 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             {
                 this.imgOriginal.Source = (System.Windows.Media.ImageSource)this.FetchingThumbnail();
                 CancellationTokenSource cts = new CancellationTokenSource();
-                this.GetSnapshotsAsync(this.myEngine, this.selectedCameraGuid, 86400, cts).ContinueWith((Action<Task<byte[]>>)(_ => this.Dispatcher.Invoke((Action)(() => this.ShowImage(this.selectedCameraGuid)))));
+                this.GetSnapshotsAsync(this.myEngine, this.selectedCameraGuid, 86400, cts).ContinueWith(_ => this.Dispatcher.Invoke(() => this.ShowImage(this.selectedCameraGuid)));
             }
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.RemoveAll((Predicate<ForensicSearchCommon.Filters.SelectionRectangle>)(x => !this.objectService.GetConfiguredCameras().Contains(x.Camera)));
-            ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas;
-            this.NoOfRegionSelectedCameras = ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Select<ForensicSearchCommon.Filters.SelectionRectangle, Guid>((Func<ForensicSearchCommon.Filters.SelectionRectangle, Guid>)(o => o.Camera)).Distinct<Guid>().ToList<Guid>().Count;
+            ViewModel.CameraSelectionAreas.RemoveAll(x => !this.objectService.GetConfiguredCameras().Contains(x.Camera));
+            ViewModel.CameraSelectionAreas = ViewModel.CameraSelectionAreas;
+            this.NoOfRegionSelectedCameras = ViewModel.CameraSelectionAreas.Select(o => o.Camera).Distinct().Count();
             // The stored regions of the selected camera are drawn again, scaled to the current
             // image size.
-            foreach (ForensicSearchCommon.Filters.SelectionRectangle selectionArea in ((ForensicSearchReportFilterViewModel)this.DataContext).CameraSelectionAreas.Where<ForensicSearchCommon.Filters.SelectionRectangle>((Func<ForensicSearchCommon.Filters.SelectionRectangle, bool>)(i => i.Camera == this.selectedCameraGuid)))
-                this.DrawRectangle((double)selectionArea.MaskToImageX(((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageWidth), (double)selectionArea.MaskToImageY(((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageHeight), selectionArea.MaskToImageWidth(((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageWidth), selectionArea.MaskToImageHeight(((ForensicSearchReportFilterViewModel)this.DataContext).MaxImageHeight));
+            foreach (SelectionRectangle selectionArea in ViewModel.CameraSelectionAreas.Where(i => i.Camera == this.selectedCameraGuid))
+                this.DrawRectangle((double)selectionArea.MaskToImageX(ViewModel.MaxImageWidth), (double)selectionArea.MaskToImageY(ViewModel.MaxImageHeight), selectionArea.MaskToImageWidth(ViewModel.MaxImageWidth), selectionArea.MaskToImageHeight(ViewModel.MaxImageHeight));
         }
 
         private System.Windows.Media.ImageSource EmptyThumbnail()
@@ -400,7 +400,7 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
         {
             // The cache path is the user data folder, then the thumbnail folder, then
             // Camera_{guid}.jpg. There is one file per camera.
-            return ForensicSearchCommon.Globals.ApplicationUserDataFolder + this.thumbnailFolderName + string.Format("Camera_{0}.jpg", (object)cameraGuid);
+            return ForensicSearchCommon.Globals.ApplicationUserDataFolder + this.thumbnailFolderName + string.Format("Camera_{0}.jpg", cameraGuid);
         }
 
         private void RefreshThumbnail_Click(object sender, RoutedEventArgs e)
@@ -409,7 +409,7 @@ namespace ForensicSearchClient.ForensicSearchReport.Filter
             Log.Debug(nameof(RefreshThumbnail_Click), Array.Empty<object>());
             this.imgOriginal.Source = (System.Windows.Media.ImageSource)this.FetchingThumbnail();
             // Refresh looks back only 5 seconds, so it asks for a current frame.
-            this.GetSnapshotsAsync(this.myEngine, this.selectedCameraGuid, 5, cts).ContinueWith((Action<Task<byte[]>>)(_ => this.Dispatcher.Invoke((Action)(() => this.ShowImage(this.selectedCameraGuid)))));
+            this.GetSnapshotsAsync(this.myEngine, this.selectedCameraGuid, 5, cts).ContinueWith(_ => this.Dispatcher.Invoke(() => this.ShowImage(this.selectedCameraGuid)));
         }
     }
 }
